@@ -1,0 +1,9 @@
+/// <summary>
+/// Layout choices: vertical, or horizontal aligned to the left or the right.
+/// </summary>
+public enum AlignmentOption 
+{
+    Vertical,
+    HorizontalLeft,
+    HorizontalRight
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+
+public class BoardBottomImage : MonoBehaviour
+{
+    private Renderer renderer;
+
+    /// <summary>
+    /// Subscribes once and unsubscribes after the first visible event, so the marker texture is
+    /// applied a single time.
+    /// </summary>
+    private void Awake()
+    {
+        renderer = GetComponent<Renderer>();
+        ChessboardTrackingHandler.VisibilityChanged += OnVisibilityChanged;
+    }
+
+    private void OnVisibilityChanged(bool isVisible)
+    {
+        if (!isVisible)
+        {
+            return;
+        }
+
+        ChessboardTrackingHandler.VisibilityChanged -= OnVisibilityChanged;
+        // Assigning through .material makes a per-renderer material instance, so other users of
+        // the shared material keep their texture.
+        renderer.material.mainTexture = ChessboardTrackingHandler.Instance.markerImage;
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// No extra behaviour beyond CustomPanel.
+/// </summary>
+public class GameModesPanel : CustomPanel
+{
+
+}

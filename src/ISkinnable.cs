@@ -1,0 +1,11 @@
+/*
+ * Contract for objects that take a permanent Skin and can show or hide their mesh.
+ */
+using Skinning;
+using UnityEngine;
+
+public interface ISkinnable
+{
+    void SetPermanentSkin(Skin skin);
+    void SetMeshVisibility(bool value);
+}

@@ -1,0 +1,6 @@
+/*
+ * The player's lobby status: outside, inside, or inside and waiting for a partner.
+ */
+using UnityEngine;
+
+public enum LobbyState  {NotInLobby, InLobby, WaitingForPartner}
