@@ -350,7 +350,7 @@ public class ChessPiece : MonoBehaviour
         {
             var speedLevel = SpeedTracker.GetSpeedLevel();
 
-            if (other.chessColor == chessColor || speedLevel > IntensityLevel.Low) return;
+            if (other.chessColor == chessColor || speedLevel > IntensityLevel.Light) return;
 
             AttachIfBeaten(other);
         }

@@ -161,9 +161,9 @@ public class ClockTimerHandler
                     {
                         bronsteinTurnTime = clockSettings.Delay;
                     }
-                    if (bronsteinTurnTime > (bronsteinMaxTime - Timer.LeftTime).Seconds)
+                    if (bronsteinTurnTime > (int)(bronsteinMaxTime - Timer.LeftTime).TotalSeconds)
                     {
-                        bronsteinTurnTime = (bronsteinMaxTime - Timer.LeftTime).Seconds;
+                        bronsteinTurnTime = (int)(bronsteinMaxTime - Timer.LeftTime).TotalSeconds;
                     }
                 }
 

@@ -1,8 +1,6 @@
 /*
  * Optional gameplay features; ZeroGravity is the only member, with value 0.
  */
-using GameModes;
-using Skinning;
 using UnityEngine;
 
 public enum GameFeature { ZeroGravity}

@@ -10,7 +10,7 @@ public class GameModesController : Singleton<GameModesController>
     public GameMode CurrentGameMode { get; private set; }
     public readonly Dictionary<GameFeature, bool> featureStatuses = new Dictionary<GameFeature, bool>();
 
-    public GameModeType CurrentGameModeType => CurrentGameMode == null ? GameModeType.Unknown : CurrentGameMode.type;
+    public GameModeType CurrentGameModeType => CurrentGameMode == null ? GameModeType.None : CurrentGameMode.type;
 
     void Start()
     {

@@ -1,5 +1,3 @@
-using Networking;
-using Networking.Messages;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 /*
  * Contract for objects that take a permanent Skin and can show or hide their mesh.
  */
-using Skinning;
 using UnityEngine;
 
 public interface ISkinnable

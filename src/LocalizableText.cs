@@ -24,7 +24,7 @@ public class LocalizableText : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        if (type == LocalizableTextType.UI)
+        if (type == LocalizableTextType.TextUI)
         {
             textUI = GetComponent<UnityText>();
         }
@@ -44,7 +44,7 @@ public class LocalizableText : MonoBehaviour
     /// </summary>
     public void SetText(string text)
     {
-        if (type == LocalizableTextType.UI)
+        if (type == LocalizableTextType.TextUI)
         {
             textUI.text = text;
         }

@@ -1,3 +1,4 @@
+using Scripts.Extensions;
 using UnityEngine;
 
 /// <summary>

@@ -116,7 +116,7 @@ public class ShopItem : MonoBehaviour
         
         if (IsFree)
         {
-            State = ItemState.Free;
+            state = ItemState.Free;
         }
         else
         {
@@ -620,7 +620,7 @@ public class ShopItem : MonoBehaviour
             }
             else
             {
-                if (TimerHandler.Timer.LeftTime.Seconds > 5)
+                if (TimerHandler.Timer.LeftTime.TotalSeconds > 5)
                     return;
             }
         }

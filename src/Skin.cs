@@ -1,7 +1,6 @@
 /*
- * Visual skins for pieces, with None last at value 5 after the five named styles.
+ * Visual skins for pieces: the five named styles, None at value 5, then Clocks.
  */
-using Skinning;
 using UnityEngine;
 
-public enum Skin { Default, Flat, Holographic, Medieval, Magic, None}
+public enum Skin { Default, Flat, Holographic, Medieval, Magic, None, Clocks}

@@ -35,7 +35,7 @@ public class ToppleOverCollisionHandler : MonoBehaviour
     {
         if (collider.CompareTag("gameBoard") || collider.CompareTag("enableDetach"))
         {
-            if (piece.IsFallen && !wasFallen && piece.SpeedTracker.GetSpeedLevel() != ChessPieceSpeedLevel.Slow)
+            if (piece.IsFallen && !wasFallen && piece.SpeedTracker.GetSpeedLevel() != IntensityLevel.None)
             {
                 Singleton<SoundManager>.Instance.PlaySound(SoundType.ChessToppleOver, transform, IntensityLevel.Medium);
             }

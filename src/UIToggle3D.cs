@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Scripts.Connection;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,0 +1,11 @@
+// Stand-in for Photon PUN classic's Photon.MonoBehaviour: a MonoBehaviour that knows the PhotonView of its GameObject.
+namespace Photon
+{
+    public class MonoBehaviour : UnityEngine.MonoBehaviour
+    {
+        public PhotonView photonView
+        {
+            get { return GetComponent<PhotonView>(); }
+        }
+    }
+}
