@@ -23,6 +23,7 @@ public class ChessPieceStrategy : MonoBehaviour
     public virtual void Init(ChessPiece piece)
     {
         this.piece = piece;
+        TopPoint = defaultTopPoint;
     }
 
     public virtual void Attach(PlayerCard card)

@@ -45,9 +45,9 @@ public class LobbyPanel : CustomPanel
 
     protected override void Start()
     {
+       base.Start();
         SetState(State.Connecting);
         NetworkController.LocalNetworkConnectionChanged += SwitchDeviceDisplayToggle;
-       base.Start();
     }
 
     // Public API

@@ -114,7 +114,7 @@ public abstract class UIElement3D : MonoBehaviour
         if (label == null)
         {
             // Label is looked up lazily, as it may be set before Awake.
-            label = GetComponentInChildren<TextMeshPro>();
+            label = GetComponentInChildren<TextMeshPro>(true);
         }
         label.text = text;
     }
@@ -123,7 +123,7 @@ public abstract class UIElement3D : MonoBehaviour
     {
         if (label == null)
         {
-            label = GetComponentInChildren<TextMeshPro>();
+            label = GetComponentInChildren<TextMeshPro>(true);
         }
         return label.text;
     }

@@ -22,10 +22,15 @@ namespace Vuforia
             get { return status; }
         }
 
+        /// <summary>
+        /// A new handler hears the current status at once, so a marker not in view starts out lost.
+        /// </summary>
         public void RegisterTrackableEventHandler(ITrackableEventHandler handler)
         {
-            if (!handlers.Contains(handler))
-                handlers.Add(handler);
+            if (handlers.Contains(handler))
+                return;
+            handlers.Add(handler);
+            handler.OnTrackableStateChanged(status, status);
         }
 
         public bool UnregisterTrackableEventHandler(ITrackableEventHandler handler)
