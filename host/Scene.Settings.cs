@@ -180,12 +180,13 @@ namespace Host
         #region Commands
 
         /// <summary>
-        /// The card comes down onto the button from above, presses it and goes back up.
+        /// The card comes down onto the button from high enough to pass over every switch, presses
+        /// it and goes back up.
         /// </summary>
         public void Press(string name)
         {
             var target = Control(name);
-            Vector3 top = target.transform.position + Vector3.up * 0.1f;
+            Vector3 top = target.transform.position + Vector3.up * 0.2f;
             MoveCard(top);
             MoveCard(target.transform.position + Vector3.up * 0.005f);
             EngineHost.Run(0.2f);
@@ -193,8 +194,9 @@ namespace Host
         }
 
         /// <summary>
-        /// The card flips the switch: it comes in low from the side and pushes it up (on), or comes
-        /// down onto it from above (off), then leaves upwards.
+        /// The card flips the switch: it goes down in front of the panel, comes in under the switch
+        /// and pushes it up through it (on), or comes down onto it from above (off), then leaves
+        /// upwards. Neither way touches the switches beside it.
         /// </summary>
         public void Flip(string name, bool on)
         {
@@ -202,12 +204,11 @@ namespace Host
             Vector3 top = target.position + target.up * 0.2f;
             if (on)
             {
-                Vector3 side = target.position - target.right * 0.12f + target.up * 0.01f;
-                MoveCard(side + target.up * 0.2f);
-                MoveCard(side);
-                MoveCard(side + target.right * 0.07f);
-                MoveCard(side + target.right * 0.07f + target.up * 0.07f);
-                MoveCard(side + target.up * 0.07f);
+                Vector3 front = target.position - target.forward * 0.6f;
+                MoveCard(front + target.up * 0.2f);
+                MoveCard(front - target.up * 0.08f);
+                MoveCard(target.position - target.up * 0.08f);
+                MoveCard(target.position + target.up * 0.07f);
             }
             else
             {

@@ -373,6 +373,20 @@ public static class PhotonNetwork
     }
 
     /// <summary>Takes this client out of its room, destroying what it instantiated there; false when it was in none.</summary>
+    internal static void Drop()
+    {
+        if (offline || connectionState == ConnectionState.Disconnected)
+            return;
+
+        connection++;
+        bool wasInRoom = QuitRoom();
+        state = ClientState.Disconnected;
+        if (wasInRoom)
+            Notify("OnLeftRoom");
+        Notify("OnConnectionFail", DisconnectCause.DisconnectByClientTimeout);
+        Notify("OnDisconnectedFromPhoton");
+    }
+
     private static bool QuitRoom()
     {
         if (currentRoom == null)

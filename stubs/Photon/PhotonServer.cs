@@ -95,6 +95,15 @@ public static class PhotonServer
         return true;
     }
 
+    /// <summary>
+    /// The phone's network goes down: a client connected to the server loses the connection on the next frame
+    /// (OnConnectionFail, then OnDisconnectedFromPhoton). The offline mode has no connection to lose.
+    /// </summary>
+    public static void ConnectionLost()
+    {
+        Post(PhotonNetwork.Drop);
+    }
+
     /// <summary>An empty server and a client that never connected, for a new scene in the same process.</summary>
     public static void Reset()
     {

@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The board game from the start command: the board appears, the card carries pieces, takes,
+    /// throws, the network comes and goes, the camera refocuses.
+    /// </summary>
+    public class BoardTests
+    {
+        private static readonly string[] START = { "tap HaveMarkerButton", "tap StartButton", "track board on", "wait 4" };
+
+        private static string Play(HostRun run, params string[] commands)
+        {
+            var all = new List<string>(START);
+            all.AddRange(commands);
+            return run.Play(all.ToArray());
+        }
+
+        private static string Play(params string[] commands)
+        {
+            using (var run = new HostRun())
+                return Play(run, commands);
+        }
+
+        /// <summary>The last board that `show` printed, rank 8 first.</summary>
+        private static string LastBoard(string output)
+        {
+            var boards = Regex.Matches(output, "8 (\\S{8})\n7 (\\S{8})\n6 (\\S{8})\n5 (\\S{8})\n4 (\\S{8})\n3 (\\S{8})\n2 (\\S{8})\n1 (\\S{8})\n");
+            Assert.NotEmpty(boards);
+            var last = boards[boards.Count - 1];
+            var ranks = new List<string>();
+            for (int i = 1; i <= 8; i++)
+                ranks.Add(last.Groups[i].Value);
+            return string.Join("/", ranks);
+        }
+
+        [Fact]
+        public void TheBoardAppearsOnceAndGoesOfflineWithoutNetwork()
+        {
+            string output = Play("show", "track board off", "wait 1", "show", "track board on", "wait 2", "show");
+            Assert.Single(Regex.Matches(output, "Playing reveal"));
+            Assert.Contains("(the board is not in view)", output);
+            Assert.Equal("rnbqkbnr/pppppppp/......../......../......../......../PPPPPPPP/RNBQKBNR", LastBoard(output));
+            Assert.Contains("network_action=Joined room", output);
+            Assert.DoesNotContain("SaveRoomCode", output);
+        }
+
+        [Fact]
+        public void WithTheCheckIpServiceTheSameStartGoesOnline()
+        {
+            string output;
+            using (var run = new HostRun())
+                output = run.Play(new Dictionary<string, string> { { "GAME_CHECKIP", "on" } }, START);
+            Assert.Contains("SaveRoomCode => 127.0.0.1", output);
+            Assert.Contains("network_action=Joined room", output);
+        }
+
+        [Fact]
+        public void TheCardFollowsTheHandAndPicksThePieceUnderIt()
+        {
+            string output = Play("show", "track card on", "card e2 0.3", "card e2 0.1", "wait 1", "card e2 0.3", "show");
+            Assert.Equal("rnbqkbnr/pppppppp/......../......../......../......../PPPP.PPP/RNBQKBNR", LastBoard(output));
+            Assert.DoesNotContain("Pick me up", output.Substring(output.LastIndexOf("> show")));
+        }
+
+        [Fact]
+        public void APieceCarriedToAnotherSquareIsPlacedThere()
+        {
+            string output = Play("track card on", "card e2 0.3", "card e2 0.1", "wait 1", "card e4 0.3", "card e4 0.1",
+                "wait 1", "card e4 0.4", "wait 1", "show");
+            Assert.Equal("rnbqkbnr/pppppppp/......../......../....P.../......../PPPP.PPP/RNBQKBNR", LastBoard(output));
+            Assert.Contains("Saving session", output);
+        }
+
+        [Fact]
+        public void RammingAnEnemyTakesItOffTheBoard()
+        {
+            string output = Play("track card on", "card d2 0.3", "card d2 0.1", "wait 1", "card d2 0.3", "card d5 0.3",
+                "card d5 0.15", "wait 1", "card d7 0.15", "wait 1", "card d7 0.1", "wait 2", "show");
+            Assert.Equal("rnbqkbnr/pppPpppp/......../......../......../......../PPP.PPPP/RNBQKBNR", LastBoard(output));
+        }
+
+        [Fact]
+        public void ShakingTheCardThrowsThePiece()
+        {
+            string output = Play("track card on", "card g1 0.3", "card g1 0.1", "wait 1", "card g1 0.3", "wait 1", "show", "shake", "wait 1");
+            string beforeShake = output.Substring(0, output.IndexOf("> shake"));
+            Assert.DoesNotContain("Saving session", beforeShake);
+            Assert.Contains("Saving session", output.Substring(output.IndexOf("> shake")));
+        }
+
+        [Fact]
+        public void TheGameFollowsTheNetworkAndThePhonesPauses()
+        {
+            using (var run = new HostRun())
+            {
+                string output = run.Play(new Dictionary<string, string> { { "GAME_CHECKIP", "on" } },
+                    "tap HaveMarkerButton", "tap StartButton", "track board on", "wait 4",
+                    "checkip off", "wait 6", "checkip on", "wait 8", "pause", "wait 1", "resume", "wait 5");
+                string lost = output.Substring(output.IndexOf("> checkip off"));
+                Assert.Contains("error=Connection lost", lost);
+                string back = output.Substring(output.IndexOf("> checkip on"));
+                Assert.Contains("SaveRoomCode => 127.0.0.1", back.Substring(0, back.IndexOf("> pause")));
+                string paused = output.Substring(output.IndexOf("> pause"));
+                Assert.Contains("Disconnected from photon", paused.Substring(0, paused.IndexOf("> resume")));
+                Assert.Contains("SaveRoomCode => 127.0.0.1", paused.Substring(paused.IndexOf("> resume")));
+            }
+        }
+
+        [Fact]
+        public void ATouchRefocusesTheCamera()
+        {
+            using (var run = new HostRun())
+            {
+                string output = run.Play("wait 1", "tap", "wait 0.5");
+                Assert.DoesNotContain("Camera: focus", output.Substring(0, output.IndexOf("> tap")));
+                Assert.Contains("Camera: focus mode FOCUS_MODE_TRIGGERAUTO", output.Substring(output.IndexOf("> tap")));
+            }
+        }
+    }
+}
