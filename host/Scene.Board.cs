@@ -77,12 +77,12 @@ namespace Host
         private void BuildBoardSkins()
         {
             var boards = Child(arHolder, "Boards");
-            GameObject Skin(string name)
+            GameObject Skin(string name, float width)
             {
                 var board = Child(boards, name);
                 board.transform.localScale = ONE * HOLDER_SCALE;
                 var mesh = Child(board, name + "Mesh");
-                mesh.AddComponent<MeshFilter>().mesh = BlankMesh(name, new Vector3(52f, 1f, 52f));
+                mesh.AddComponent<MeshFilter>().mesh = BlankMesh(name, new Vector3(width, 1f, width));
                 mesh.AddComponent<SkinnedMeshRenderer>().materials = new[] { new Material(name), new Material(name + "Squares") };
                 var cubes = new Transform[Board.SIZE * Board.SIZE];
                 for (int x = 0; x < Board.SIZE; x++)
@@ -99,9 +99,10 @@ namespace Host
                 return board;
             }
 
-            var defaultBoard = Skin("DefaultBoard");
-            var holographicBoard = Skin("HolographicBoard");
-            var medievalBoard = Skin("MedievalBoard");
+            // The medieval board has the same squares in a wider frame (Board's medieval bounds).
+            var defaultBoard = Skin("DefaultBoard", 52f);
+            var holographicBoard = Skin("HolographicBoard", 52f);
+            var medievalBoard = Skin("MedievalBoard", 60f);
             GameObject Underbox(string name)
             {
                 var underbox = Child(boards, name);
@@ -113,7 +114,10 @@ namespace Host
             skinnableBoard = Add<SkinnableBoard>(boards,
                 "defaultObject", defaultBoard, "holographicObject", holographicBoard, "medievalObject", medievalBoard,
                 "imageTransform", Child(boards, "UnderboxImage").transform,
+                "defaultPosition", new Vector3(0f, -0.03f, 0f), "holographicPosition", new Vector3(0f, -0.01f, 0f),
                 "tableTransform", Child(boards, "TablePlace").transform,
+                "defaultTablePosition", new Vector3(0f, -0.04f, 0f), "medievalTablePosition", new Vector3(0f, -0.06f, 0f),
+                "bookcoverTablePosition", new Vector3(0f, -0.05f, 0f),
                 "classicUnderbox", Underbox("ClassicUnderbox"), "holographicUnderbox", Underbox("HolographicUnderbox"),
                 "medievalUnderbox", Underbox("MedievalUnderbox"),
                 "revealMedievalUnderboxPosition", new Vector3(0f, -0.1f, 0f), "revealMedievalUnderboxScale", ONE,
@@ -171,7 +175,7 @@ namespace Host
             shadows.AddComponent<MeshFilter>().mesh = BlankMesh(name + "Medieval", PIECE_SIZE * 1.2f);
             shadows.SetActive(false);
 
-            Add<ChessPiece>(go, "chessUID", pieces.Count, "chessColor", color, "chessType", type);
+            Add<ChessPiece>(go, "chessUID", (color == ChessColor.White ? 0 : 16) + (type == ChessType.Pawn ? 8 : 0) + x, "chessColor", color, "chessType", type);
             go.AddComponent<StrategiesHolder>();
             Add<ChessPieceNetworkSync>(go, "teleportDistance", 0.5f);
             if (type == ChessType.Pawn)
@@ -244,24 +248,29 @@ namespace Host
         }
 
         /// <summary>
-        /// A magic piece walks while isWalking or isWalkingToKill is set, and strikes on attack_1..3:
-        /// the strike's events kill the enemy, end the strike and bring it back to idle.
+        /// A magic piece walks while isWalking is set. When it stops, it stands ready to strike if it
+        /// walked to an enemy (isWalkingToKill), and strikes on attack_1..3: the strike kills the
+        /// enemy (ChessStrike) and ends (ChessStrikeFinished), and the piece walks onto the square.
+        /// Otherwise it ends its walk and goes back to idle (ChessToIdle).
         /// </summary>
         private static PlaceholderAnimatorController MagicPieceController(ChessType type)
         {
             var controller = Controller("Magic" + type, "Idle");
             controller.AddState("Walking", 0.5f, true);
+            controller.AddState("Stopping", 0.06f, false, "StopWalking");
+            controller.AddState("StopWalking", 0.3f, false, "Idle");
+            controller.AddEvent("StopWalking", 0.3f, "ChessToIdle");
+            controller.AddState("ReadyToStrike", 0.5f, true);
             controller.AddBool("isWalking", true, "Walking");
-            controller.AddBool("isWalking", false, "Idle", "Walking");
-            controller.AddBool("isWalkingToKill", true, "Walking");
-            controller.AddBool("isWalkingToKill", false, "Idle", "Walking");
+            controller.AddBool("isWalking", false, "Stopping", "Walking");
+            controller.AddBool("isWalkingToKill", true, "ReadyToStrike", "Stopping");
+            controller.AddBool("isWalkingToKill", false, "Idle", "ReadyToStrike");
             for (int i = 1; i <= 3; i++)
             {
                 string attack = "Attack" + i;
                 controller.AddState(attack, 0.6f, false, "Idle");
                 controller.AddEvent(attack, 0.2f, "ChessStrike");
                 controller.AddEvent(attack, 0.4f, "ChessStrikeFinished");
-                controller.AddEvent(attack, 0.6f, "ChessToIdle");
                 controller.AddTrigger("attack_" + i, attack);
             }
             return controller;

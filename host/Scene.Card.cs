@@ -43,17 +43,25 @@ namespace Host
             var defaultStrategy = defaultGrabber.AddComponent<DefaultGrabberStrategy>();
 
             var magicGrabber = Child(grabber, "MagicGrabber");
-            var magicCollider = Box(magicGrabber, new Vector3(0.04f, 0.3f, 0.04f), true, new Vector3(0f, -0.15f, 0f));
+            // The wand reaches a little below the card: a piece it touches is the target, a square of
+            // the board (the gameBoard zone) the place to walk to.
+            var magicCollider = Box(magicGrabber, new Vector3(0.04f, 0.06f, 0.04f), true, new Vector3(0f, -0.03f, 0f));
             magicGrabber.tag = "playerCard";
             var effects = Child(magicGrabber, "MagicEffects");
             var defaultParticle = Child(effects, "DefaultParticle");
             defaultParticle.AddComponent<ParticleSystem>();
             var selectedParticle = Child(effects, "SelectedParticle");
             selectedParticle.AddComponent<ParticleSystem>();
+            var light = Child(effects, "Light");
+            light.AddComponent<MagicGrabberLight>();
             var switcher = Add<MagicEffectsSwitcher>(effects,
                 "defaultParticle", defaultParticle, "selectedParticle", selectedParticle,
-                "light", Child(effects, "Light").AddComponent<Light>(),
+                "light", light.AddComponent<Light>(),
                 "defaultLightColor", new Color(0.5f, 0.3f, 1f), "selectedLightColor", new Color(1f, 0.8f, 0.2f));
+            var ball = Child(magicGrabber, "CardSelectionBall", new Vector3(0f, -0.3f, 0f));
+            Add<CardSelectionBall>(ball, "selectionBallParticle", Child(ball, "BallParticle").AddComponent<ParticleSystem>(),
+                "hintParticle", Child(ball, "HintParticle").AddComponent<ParticleSystem>());
+            magicGrabber.AddComponent<Rigidbody>().isKinematic = true;
             var magicStrategy = Add<MagicGrabberStrategy>(magicGrabber, "effectsSwitcher", switcher);
             magicGrabber.SetActive(false);
             var strategies = Add<GrabberStrategies>(grabber, "defaultGrabber", defaultStrategy, "magicGrabber", magicStrategy);

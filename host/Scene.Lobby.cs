@@ -31,7 +31,8 @@ namespace Host
             pushToTalk.OnClickEnd = new UnityEvent();
             var voice1 = Toggle3D(inRoomControls, "VoiceToggle1", 1, 0, null, null, false, true);
             var voice2 = Toggle3D(inRoomControls, "VoiceToggle2", 2, 0, null, null, false, true);
-            var deviceDisplay = Toggle3D(inRoomControls, "DeviceDisplayToggle", 3, 0, null, null, true, true);
+            var deviceDisplay = Toggle3D(inRoomControls, "DeviceDisplayToggle", 3, 0, null,
+                managers.GetComponent<NetworkController>().SetDeviceSyncOverNetwork, true, true);
 
             var enterRoom = Button3D<UIButton3D>(go, "EnterRoomButton", 3, 1, null);
             var leaveRoom = Button3D<UIButton3D>(go, "LastRoomButton", 3, 2, null, lobbyController.OnLastRoomButtonClick);

@@ -98,6 +98,7 @@ namespace Host
         {
             var go = panel.gameObject;
             var modes = managers.GetComponent<GameModesController>();
+            Add<LocalizableText>(Label(go, "RestartClassicLabel").gameObject, "type", LocalizableTextType.TextMesh, "key", StringKey.RESTART_CLASSIC);
             Button3D<UIButton3D>(go, "ClassicButton", 0, 0, StringKey.CLASSIC, modes.OnSetClassicModeClick);
             Button3D<UIButton3D>(go, "PawnsButton", 1, 0, StringKey.PAWNS, modes.OnSetPawnsModeClick);
             Button3D<UIButton3D>(go, "HPButton", 2, 0, null, modes.OnSetHPModeClick).GetComponentInChildren<TextMeshPro>(true).text = "HP";
@@ -130,7 +131,7 @@ namespace Host
             if (key.HasValue)
                 Add<LocalizableText>(label.gameObject, "type", LocalizableTextType.TextMesh, "key", key.Value);
             Box(go, BUTTON_SIZE, true, new Vector3(0f, BUTTON_SIZE.y / 2f, 0f));
-            var button = Add<T>(go, "isInteractive", true);
+            var button = Add<T>(go, "isInteractive", true, "tooltipMessage", string.Empty);
             button.OnClick = new UnityEvent();
             foreach (UnityAction action in onClick)
                 button.OnClick.AddListener(action);

@@ -16,9 +16,9 @@ namespace Host
             var firstSide = Child(go, "FirstShopSide");
             var secondSide = Child(go, "SecondShopSide");
             ShopItem(firstSide, Skin.Default, true, 0);
-            ShopItem(firstSide, Skin.Holographic, false, 1);
-            ShopItem(firstSide, Skin.Medieval, false, 2);
-            ShopItem(secondSide, Skin.Magic, false, 0);
+            ShopItem(firstSide, Skin.Magic, false, 1);
+            ShopItem(firstSide, Skin.Holographic, false, 2);
+            ShopItem(secondSide, Skin.Medieval, false, 0);
             ShopItem(secondSide, Skin.Clocks, false, 1);
             var firstBuyAll = Button3D<UIButton3D>(firstSide, "FirstSideBuyAllButton", 0, 3, null, panel.OnBuyAllButtonPressed);
             var secondBuyAll = Button3D<UIButton3D>(secondSide, "SecondSideBuyAllButton", 0, 3, null, panel.OnBuyAllButtonPressed);
@@ -32,7 +32,8 @@ namespace Host
         }
 
         /// <summary>
-        /// One theme: its name, preview, trial time, and Buy, Equip and Watch Ad buttons in a row.
+        /// One theme: its name, preview, trial time, and Buy, Equip and Watch Ad buttons in a row;
+        /// a free theme has only its name and Equip.
         /// </summary>
         private void ShopItem(GameObject side, Skin skin, bool isFree, int row)
         {
@@ -41,8 +42,14 @@ namespace Host
             var image = Child(go, prefix + "Image", GridPosition(0, row));
             var imageRenderer = Art(image);
             var nameText = Label(go, prefix + "Name", skin.ToString());
-            var timerText = Label(go, prefix + "Timer");
             var item = go.AddComponent<ShopItem>();
+            if (isFree)
+            {
+                Button3D<UIButton3D>(go, prefix + "EquipButton", 2, row, StringKey.EQUIP, item.OnEquipClick);
+                Set(item, "isFree", true, "skin", skin, "image", imageRenderer);
+                return;
+            }
+            var timerText = Label(go, prefix + "Timer");
             var buy = Button3D<UIButton3D>(go, prefix + "BuyButton", 1, row, null, item.OnBuyClick);
             var equip = Button3D<UIButton3D>(go, prefix + "EquipButton", 2, row, StringKey.EQUIP, item.OnEquipClick);
             var tryButton = Button3D<UIButton3D>(go, prefix + "WatchAdButton", 3, row, StringKey.WATCH_AD, item.OnWatchAdClick);

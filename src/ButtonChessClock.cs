@@ -67,8 +67,14 @@ public class ButtonChessClock : MonoBehaviour
         ClockText.text = text;
     }
 
+    /// <summary>
+    /// A clock reset at once on the timeout already shows its new time.
+    /// </summary>
     private void OnClockElapsed()
     {
-        OnClockUpdated(TimeSpan.Zero, 0);
+        if (followedClock.Timer == null)
+        {
+            OnClockUpdated(TimeSpan.Zero, 0);
+        }
     }
 }

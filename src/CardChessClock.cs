@@ -113,13 +113,22 @@ public class CardChessClock : Singleton<CardChessClock>
         whiteClockText.text = leftTime.ToClockTime();
     }
 
+    /// <summary>
+    /// A clock reset at once on the timeout already shows its new time.
+    /// </summary>
     private void OnBlackClockElapsed()
     {
-        OnBlackClockUpdated(TimeSpan.Zero, 0);
+        if (blackClock.Timer == null)
+        {
+            OnBlackClockUpdated(TimeSpan.Zero, 0);
+        }
     }
 
     private void OnWhiteClockElapsed()
     {
-        OnWhiteClockUpdated(TimeSpan.Zero, 0);
+        if (whiteClock.Timer == null)
+        {
+            OnWhiteClockUpdated(TimeSpan.Zero, 0);
+        }
     }
 }

@@ -430,12 +430,11 @@ public class ClockController : Singleton<ClockController>
     }
 
     /// <summary>
-    /// Proceeds only once both timers are gone, so the first side to run out does not reset the
-    /// clock alone.
+    /// The first side to run out ends the game: its timer is gone, and the ad and reset follow.
     /// </summary>
     private void OnClockTimerElapsed()
     {
-        if (WhiteClock.Timer == null && BlackClock.Timer == null)
+        if (WhiteClock.Timer == null || BlackClock.Timer == null)
         {
             if (NetworkStatus.NetworkAvailable && DebugUI.debugAdsEnabled)
             {

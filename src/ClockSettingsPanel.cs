@@ -40,7 +40,10 @@ public class ClockSettingsPanel : CustomPanel
     {
         base.Start();
         isSeparateMode = differentSettingsToggle.IsEnabled;
-        SetPanelOptions();
+        // Only the layout: telling the controller the mode would reset the clock and drop the
+        // times restored from the last session.
+        commonClockSettings.SetActive(!isSeparateMode);
+        separateClockSettings.SetActive(isSeparateMode);
         OnClockTypeChanged();
     }
 

@@ -119,11 +119,12 @@ public class HistoryState
         }
 
         // This pass runs only after the first loop has restored every piece, so each lookup
-        // happens with all pieces already in their restored places.
+        // happens with all pieces already in their restored places. A piece out of the mode may
+        // still hold the square another piece took from it; it stays off the board.
         foreach (var item in piecesStates)
         {
             piece = Singleton<ChessPiecesHolder>.Instance.Controllers[item.name];
-            if (piece.IsAttachedToCard || piece.IsFallen || piece.CurrentPoint == null || !piece.CurrentPoint.IsReal)
+            if (piece.IsAttachedToCard || piece.IsFallen || !piece.ActiveInCurrentMode || piece.CurrentPoint == null || !piece.CurrentPoint.IsReal)
             {
                 continue;
             }

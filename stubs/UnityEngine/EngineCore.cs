@@ -404,13 +404,19 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType))
+                    if (!IsSerializedField(f))
                     {
                         continue;
                     }
                     f.SetValue(to, MapValue(f.GetValue(from), f.GetValue(to), map, 0));
                 }
             }
+        }
+
+        // What Unity serializes, and so copies: public fields and [SerializeField] ones, not [NonSerialized] ones or delegates.
+        private static bool IsSerializedField(FieldInfo f)
+        {
+            return (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType);
         }
 
         private static object MapValue(object value, object fallback, Dictionary<Object, Object> map, int depth)
@@ -461,7 +467,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType))
+                        if (!IsSerializedField(f))
                         {
                             continue;
                         }
