@@ -13,7 +13,6 @@ public static class PhotonNetwork
 {
     private const short ErrorGameFull = 32765;
     private const short ErrorGameIdAlreadyExists = 32766;
-    private const short ErrorGameDoesNotExist = 32758;
 
     public static int sendRate = 20;
     public static int sendRateOnSerialize = 10;
@@ -228,42 +227,6 @@ public static class PhotonNetwork
             }
 
             EnterRoom(PhotonServer.OpenRoom(name, roomOptions), true);
-        });
-        return true;
-    }
-
-    /// <summary>Enters the room of that name: OnJoinedRoom, or OnPhotonJoinRoomFailed when it does not exist or is full.</summary>
-    public static bool JoinRoom(string roomName)
-    {
-        if (string.IsNullOrEmpty(roomName))
-        {
-            Debug.LogError("PhotonNetwork: JoinRoom() needs a room name");
-            return false;
-        }
-
-        if (!ReadyForRoomRequest("JoinRoom"))
-            return false;
-
-        if (offline)
-        {
-            EnterRoom(new Room(roomName, null), false);
-            return true;
-        }
-
-        state = ClientState.Joining;
-        int at = connection;
-        PhotonServer.Post(() =>
-        {
-            if (at != connection)
-                return;
-
-            Room existing = PhotonServer.FindRoom(roomName);
-            if (existing == null)
-                JoinFailed(ErrorGameDoesNotExist, "There is no room named " + roomName);
-            else if (existing.IsFull)
-                JoinFailed(ErrorGameFull, "Room " + roomName + " is full");
-            else
-                EnterRoom(existing, false);
         });
         return true;
     }
