@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 using Xunit;
@@ -26,25 +27,13 @@ namespace Tests
                 return Play(run, commands);
         }
 
-        /// <summary>The last board that `show` printed, rank 8 first.</summary>
-        private static string LastBoard(string output)
-        {
-            var boards = Regex.Matches(output, "8 (\\S{8})\n7 (\\S{8})\n6 (\\S{8})\n5 (\\S{8})\n4 (\\S{8})\n3 (\\S{8})\n2 (\\S{8})\n1 (\\S{8})\n");
-            Assert.NotEmpty(boards);
-            var last = boards[boards.Count - 1];
-            var ranks = new List<string>();
-            for (int i = 1; i <= 8; i++)
-                ranks.Add(last.Groups[i].Value);
-            return string.Join("/", ranks);
-        }
-
         [Fact]
         public void TheBoardAppearsOnceAndGoesOfflineWithoutNetwork()
         {
             string output = Play("show", "track board off", "wait 1", "show", "track board on", "wait 2", "show");
             Assert.Single(Regex.Matches(output, "Playing reveal"));
             Assert.Contains("(the board is not in view)", output);
-            Assert.Equal("rnbqkbnr/pppppppp/......../......../......../......../PPPPPPPP/RNBQKBNR", LastBoard(output));
+            Assert.Equal("rnbqkbnr/pppppppp/......../......../......../......../PPPPPPPP/RNBQKBNR", HostRun.Boards(output).Last());
             Assert.Contains("network_action=Joined room", output);
             Assert.DoesNotContain("SaveRoomCode", output);
         }
@@ -63,7 +52,7 @@ namespace Tests
         public void TheCardFollowsTheHandAndPicksThePieceUnderIt()
         {
             string output = Play("show", "track card on", "card e2 0.3", "card e2 0.1", "wait 1", "card e2 0.3", "show");
-            Assert.Equal("rnbqkbnr/pppppppp/......../......../......../......../PPPP.PPP/RNBQKBNR", LastBoard(output));
+            Assert.Equal("rnbqkbnr/pppppppp/......../......../......../......../PPPP.PPP/RNBQKBNR", HostRun.Boards(output).Last());
             Assert.DoesNotContain("Pick me up", output.Substring(output.LastIndexOf("> show")));
         }
 
@@ -72,7 +61,7 @@ namespace Tests
         {
             string output = Play("track card on", "card e2 0.3", "card e2 0.1", "wait 1", "card e4 0.3", "card e4 0.1",
                 "wait 1", "card e4 0.4", "wait 1", "show");
-            Assert.Equal("rnbqkbnr/pppppppp/......../......../....P.../......../PPPP.PPP/RNBQKBNR", LastBoard(output));
+            Assert.Equal("rnbqkbnr/pppppppp/......../......../....P.../......../PPPP.PPP/RNBQKBNR", HostRun.Boards(output).Last());
             Assert.Contains("Saving session", output);
         }
 
@@ -81,7 +70,7 @@ namespace Tests
         {
             string output = Play("track card on", "card d2 0.3", "card d2 0.1", "wait 1", "card d2 0.3", "card d5 0.3",
                 "card d5 0.15", "wait 1", "card d7 0.15", "wait 1", "card d7 0.1", "wait 2", "show");
-            Assert.Equal("rnbqkbnr/pppPpppp/......../......../......../......../PPP.PPPP/RNBQKBNR", LastBoard(output));
+            Assert.Equal("rnbqkbnr/pppPpppp/......../......../......../......../PPP.PPPP/RNBQKBNR", HostRun.Boards(output).Last());
         }
 
         [Fact]

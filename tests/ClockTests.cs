@@ -37,8 +37,8 @@ namespace Tests
         /// <summary>What the n-th `show` printed (from the end when n is negative).</summary>
         public static string Shown(string output, int n = -1)
         {
-            string[] shows = output.Split("> show").Skip(1).Select(show => show.Split("\n> ")[0]).ToArray();
-            return shows[n < 0 ? shows.Length + n : n];
+            List<string> shows = HostRun.Shown(output);
+            return shows[n < 0 ? shows.Count + n : n];
         }
 
         /// <summary>The text shown on that object, or null.</summary>

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Tests
 {
@@ -61,6 +63,19 @@ namespace Tests
         public string Play(params string[] commands)
         {
             return Play(null, commands);
+        }
+
+        /// <summary>What each `show` printed, in order.</summary>
+        public static List<string> Shown(string output)
+        {
+            return Regex.Matches(output, "> show\n(.*?)(?=\n> |$)", RegexOptions.Singleline).Select(m => m.Groups[1].Value).ToList();
+        }
+
+        /// <summary>The boards `show` printed, rank 8 first, ranks parted by '/'.</summary>
+        public static List<string> Boards(string output)
+        {
+            return Regex.Matches(output, "8 (\\S{8})\n7 (\\S{8})\n6 (\\S{8})\n5 (\\S{8})\n4 (\\S{8})\n3 (\\S{8})\n2 (\\S{8})\n1 (\\S{8})\n")
+                .Select(m => string.Join("/", Enumerable.Range(1, 8).Select(i => m.Groups[i].Value))).ToList();
         }
 
         public void Dispose()

@@ -24,12 +24,6 @@ namespace Tests
     /// </summary>
     public class ScreenTests
     {
-        /// <summary>What each `show` printed, in order.</summary>
-        internal static List<string> Shown(string output)
-        {
-            return Regex.Matches(output, "> show\n(.*?)(?=\n> |$)", RegexOptions.Singleline).Select(m => m.Groups[1].Value).ToList();
-        }
-
         [Fact]
         public void TheTutorialHoldsTrackingBackStepsOpensTheMarkerLinksAndCanStayAwayOnTheNextStart()
         {
@@ -41,7 +35,7 @@ namespace Tests
                     "tap DontShowOnStartupButton", "tap StartButton", "wait 0.5", "show", "wait 1", "show");
                 second = run.Play("show", "wait 11", "show", "tap HelpButton", "wait 0.1", "show", "tap HaveMarkerButton", "show");
             }
-            var shown = Shown(first);
+            var shown = HostRun.Shown(first);
             Assert.Contains("WelcomeText: ", shown[0]);
             Assert.Contains("(the board is not in view)", shown[0]);
             Assert.Contains("CardText: ", shown[1]);
@@ -54,7 +48,7 @@ namespace Tests
             Assert.Contains("8 rnbqkbnr", shown[3]);
             Assert.DoesNotContain("Seeking", shown[4]);
 
-            var again = Shown(second);
+            var again = HostRun.Shown(second);
             Assert.DoesNotContain("WelcomeText", again[0]);
             Assert.DoesNotContain("HelpButton", again[0]);
             Assert.Contains("HelpButtonText: ?", again[1]);
@@ -72,9 +66,9 @@ namespace Tests
                 seen = run.Play("tap HaveMarkerButton", "tap StartButton", "track settings on", "wait 11", "show");
                 found = run.Play("tap HaveMarkerButton", "tap StartButton", "wait 11", "show", "track board on", "wait 0.1", "show");
             }
-            Assert.DoesNotContain("HelpButton", Shown(seen)[0]);
-            Assert.Contains("HelpButtonText: ?", Shown(found)[0]);
-            Assert.DoesNotContain("HelpButton", Shown(found)[1]);
+            Assert.DoesNotContain("HelpButton", HostRun.Shown(seen)[0]);
+            Assert.Contains("HelpButtonText: ?", HostRun.Shown(found)[0]);
+            Assert.DoesNotContain("HelpButton", HostRun.Shown(found)[1]);
         }
 
         [Fact]
@@ -83,7 +77,7 @@ namespace Tests
             string output;
             using (var run = new HostRun())
                 output = run.Play("tap NextButton", "show");
-            string shown = Shown(output)[0];
+            string shown = HostRun.Shown(output)[0];
             Assert.Contains("CardText: Pick up the card to control | the chess pieces\n", shown);
             Assert.Contains("BackButtonText: Back\n", shown);
             Assert.Contains("SeekingImageText: Seeking the image...\n", shown);
@@ -123,7 +117,7 @@ namespace Tests
                 png = File.ReadAllBytes(file);
             }
             Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47 }, png.Take(4));
-            var shown = Shown(output);
+            var shown = HostRun.Shown(output);
             Assert.Contains("HintText: Image saved to \"" + file + "\"\n", shown[0]);
             Assert.Contains("ClosePrintableImageButtonText: Close", shown[0]);
             Assert.DoesNotContain("ClosePrintableImageButton", shown[1]);
@@ -137,8 +131,8 @@ namespace Tests
             string output;
             using (var run = new HostRun())
                 output = run.Play("wait 2", "show", "tap DebugButton");
-            Assert.DoesNotContain("Debug", Shown(output)[0]);
-            Assert.DoesNotContain("FPSCounter", Shown(output)[0]);
+            Assert.DoesNotContain("Debug", HostRun.Shown(output)[0]);
+            Assert.DoesNotContain("FPSCounter", HostRun.Shown(output)[0]);
             Assert.Contains("? no on-screen button DebugButton", output);
         }
     }
@@ -180,19 +174,19 @@ namespace Tests
                 output = game.Play("tap ShowLogButton");
                 Assert.Matches("Reporter: the last \\d+ log lines\n(.*\n)*Log: Analytics: Tutorial tutorial_action=Finished\n", output);
 
-                var hidden = ScreenTests.Shown(game.Play("tap DebugButton", "show"))[0];
+                var hidden = HostRun.Shown(game.Play("tap DebugButton", "show"))[0];
                 Assert.DoesNotContain("AdsButton", hidden);
                 Assert.Contains("DebugButtonText", hidden);
                 Assert.Contains("AdsButtonText", game.Play("tap DebugButton", "show"));
 
                 output = game.Play("press ShopButton", "wait 2", "press MagicWatchAdButton", "wait 12", "show", "tap SkipTimersButton", "wait 1", "show");
-                Assert.Matches("MagicTimer: 14:5\\d\n", ScreenTests.Shown(output)[0]);
-                Assert.Matches("MagicTimer: 00:0[34]\n", ScreenTests.Shown(output)[1]);
+                Assert.Matches("MagicTimer: 14:5\\d\n", HostRun.Shown(output)[0]);
+                Assert.Matches("MagicTimer: 00:0[34]\n", HostRun.Shown(output)[1]);
 
                 Assert.Equal(1, PlayerPrefs.GetInt("SkipTutorial"));
                 output = game.Play("tap ClearDataButton", "show");
                 Assert.Contains("Magic state set to Default", output);
-                Assert.DoesNotContain("MagicTimer", ScreenTests.Shown(output)[0]);
+                Assert.DoesNotContain("MagicTimer", HostRun.Shown(output)[0]);
                 Assert.Equal(0, PlayerPrefs.GetInt("SkipTutorial"));
 
                 output = game.Play("tap AdFinishedButton");

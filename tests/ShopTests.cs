@@ -55,13 +55,6 @@ namespace Tests
             return Regex.Matches(output, "> show\n(.*?)8 [^\n]*\n", RegexOptions.Singleline).Select(m => m.Groups[1].Value).ToList();
         }
 
-        /// <summary>The boards `show` printed, rank 8 first, ranks parted by '/'.</summary>
-        private static List<string> Boards(string output)
-        {
-            return Regex.Matches(output, "8 (\\S{8})\n7 (\\S{8})\n6 (\\S{8})\n5 (\\S{8})\n4 (\\S{8})\n3 (\\S{8})\n2 (\\S{8})\n1 (\\S{8})\n")
-                .Select(m => string.Join("/", Enumerable.Range(1, 8).Select(i => m.Groups[i].Value))).ToList();
-        }
-
         private static List<string> Probes(string output)
         {
             return Regex.Matches(output, "\\[probe\\] (.*)").Select(m => m.Groups[1].Value).ToList();
@@ -223,7 +216,7 @@ namespace Tests
                 "rnbqkbnr/ppp.pppp/......../...P..../......../......../PPPP.PPP/RNBQKBNR",
                 "rnbqkbnr/ppp.pppp/......../...P..../......../......../PPPP.PPP/RNBQKBNR",
                 "rnbqkbnr/ppp.pppp/......../...P..../......../.....N../PPPPQPPP/RNB.KB.R"
-            }, Boards(output));
+            }, HostRun.Boards(output));
         }
     }
 }
