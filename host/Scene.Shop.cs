@@ -1,3 +1,5 @@
+using System.Linq;
+
 using TMPro;
 
 using UnityEngine;
@@ -9,12 +11,15 @@ namespace Host
     /// </summary>
     public partial class Scene
     {
+        private GameObject shopPanel;
+
         private CustomPanel BuildShopPanel()
         {
             var panel = Panel<ShopPanel>("ShopPanel", PanelType.Shop);
             var go = panel.gameObject;
-            var firstSide = Child(go, "FirstShopSide");
-            var secondSide = Child(go, "SecondShopSide");
+            shopPanel = go;
+            var firstSide = Child(Root("ShopPages"), "FirstShopSide");
+            var secondSide = Child(Root("ShopPages"), "SecondShopSide");
             ShopItem(firstSide, Skin.Default, true, 0);
             ShopItem(firstSide, Skin.Magic, false, 1);
             ShopItem(firstSide, Skin.Holographic, false, 2);
@@ -29,6 +34,15 @@ namespace Host
                 "firstShopSide", firstSide, "secondShopSide", secondSide,
                 "firstShopSideBuyAllButton", firstBuyAll, "secondShopSideBuyAllButton", secondBuyAll);
             return panel;
+        }
+
+        /// <summary>
+        /// The pages go under the shop panel once their items have woken, as in the editor's scene.
+        /// </summary>
+        private void JoinShopPages()
+        {
+            foreach (Transform page in Root("ShopPages").transform.Cast<Transform>().ToArray())
+                page.SetParent(shopPanel.transform, false);
         }
 
         /// <summary>

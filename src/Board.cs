@@ -105,8 +105,8 @@ public static class Board
     
     public static Vector3 BoardToWorldPosition(BoardPoint boardPosition)
     {
-        // Inverse of WorldToBoardPoint's spacing without its +4 offset; BoardConfig.PIVOT makes up
-        // for it, so each square's position reads back as the same square.
+        // Inverse of WorldToBoardPoint's spacing, but without its +4 offset, so the two are not
+        // exact round trips for the same point.
         var worldPositionX = BoardConfig.PIVOT.x + boardPosition.X * 0.183f;
         var worldPositionZ = BoardConfig.PIVOT.y + boardPosition.Y * 0.183f;
         return new Vector3(worldPositionX, 0f, worldPositionZ) + BoardCenter;

@@ -341,7 +341,7 @@ public class ChessPiece : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs on the piece that was hit. It must be of the other colour and moving at Low speed level
+    /// Runs on the piece that was hit. It must be of the other colour and moving at Light speed level
     /// or slower.
     /// </summary>
     private void OnCollisionStartWithAttachedPiece(ChessPiece other)

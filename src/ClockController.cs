@@ -172,8 +172,15 @@ public class ClockController : Singleton<ClockController>
     /// </summary>
     public void Pause(double blackLeftTime, double whiteLeftTime)
     {
-        BlackClock.Timer.SetLeftTime(blackLeftTime);
-        WhiteClock.Timer.SetLeftTime(whiteLeftTime);
+        // Timers can be null after Remove, so the times are only set on live ones.
+        if (BlackClock.Timer != null)
+        {
+            BlackClock.Timer.SetLeftTime(blackLeftTime);
+        }
+        if (WhiteClock.Timer != null)
+        {
+            WhiteClock.Timer.SetLeftTime(whiteLeftTime);
+        }
 
         BlackClock.Pause();
         WhiteClock.Pause();
@@ -430,11 +437,12 @@ public class ClockController : Singleton<ClockController>
     }
 
     /// <summary>
-    /// The first side to run out ends the game: its timer is gone, and the ad and reset follow.
+    /// Proceeds only once both timers are gone, so the first side to run out does not reset the
+    /// clock alone.
     /// </summary>
     private void OnClockTimerElapsed()
     {
-        if (WhiteClock.Timer == null || BlackClock.Timer == null)
+        if (WhiteClock.Timer == null && BlackClock.Timer == null)
         {
             if (NetworkStatus.NetworkAvailable && DebugUI.debugAdsEnabled)
             {

@@ -52,6 +52,9 @@ public class ShopPanel : CustomPanel
         // 105 is the same id used for the buy-all purchase and checked in OnSuccessfulPurchase, so
         // the label shows that product's price.
         PriceController.CreateController(105, OnPriceUpdated);
+
+        firstShopSide.SetActive(isFirstSideActive);
+        secondShopSide.SetActive(!isFirstSideActive);
     }
 
     protected override void Start()

@@ -28,24 +28,16 @@ namespace Tests
         }
 
         [Fact]
-        public void TheBoardAppearsOnceAndGoesOfflineWithoutNetwork()
+        public void TheBoardAppearsOnceOfflineAndGoesOnlineWhenTheCheckIpServiceAnswers()
         {
-            string output = Play("show", "track board off", "wait 1", "show", "track board on", "wait 2", "show");
+            string output = Play("show", "track board off", "wait 1", "show", "track board on", "wait 2", "show", "checkip on", "wait 8");
+            string offline = output.Substring(0, output.IndexOf("> checkip on"));
             Assert.Single(Regex.Matches(output, "Playing reveal"));
-            Assert.Contains("(the board is not in view)", output);
+            Assert.Contains("(the board is not in view)", offline);
             Assert.Equal("rnbqkbnr/pppppppp/......../......../......../......../PPPPPPPP/RNBQKBNR", HostRun.Boards(output).Last());
-            Assert.Contains("network_action=Joined room", output);
-            Assert.DoesNotContain("SaveRoomCode", output);
-        }
-
-        [Fact]
-        public void WithTheCheckIpServiceTheSameStartGoesOnline()
-        {
-            string output;
-            using (var run = new HostRun())
-                output = run.Play(new Dictionary<string, string> { { "GAME_CHECKIP", "on" } }, START);
-            Assert.Contains("SaveRoomCode => 127.0.0.1", output);
-            Assert.Contains("network_action=Joined room", output);
+            Assert.Contains("network_action=Joined room", offline);
+            Assert.DoesNotContain("SaveRoomCode", offline);
+            Assert.Contains("SaveRoomCode => 127.0.0.1", output.Substring(output.IndexOf("> checkip on")));
         }
 
         [Fact]

@@ -187,12 +187,15 @@ namespace Tests
         }
 
         [Fact]
-        public void ASideThatRunsOutEndsTheGameAndTheClockStartsAgain()
+        public void ASideThatRunsOutStopsAtZeroAndTheClockStartsAgainOnceBothHave()
         {
             string output = Play(SETTINGS.Concat(new[] { "press CommonMinutesField", "press ClockDigit0", "press CommonSecondsField", "press ClockDigit5", "wait 1" })
-                .Concat(BACK).Concat(new[] { "press SwitchPlaceBottom", "wait 2", "show", "wait 5", "show" }).ToArray());
-            Assert.InRange(Seconds(Shown(output, 0), "WhiteClock"), 1, 3);
-            string after = Shown(output, 1);
+                .Concat(BACK).Concat(new[] { "press SwitchPlaceBottom", "wait 7", "show", "press ClockPauseButton", "wait 1",
+                    "press SwitchPlaceTop", "wait 7", "show" }).ToArray());
+            string white = Shown(output, 0), after = Shown(output, 1);
+            Assert.Equal("00:00", Text(white, "WhiteClock"));
+            Assert.Equal("00:05", Text(white, "BlackClock"));
+            Assert.DoesNotContain("Exception", output);
             Assert.Equal("Black: 00:05 | White: 00:05 |", Text(after, "ClockCurrentSettingsText"));
             foreach (string clock in new[] { "WhiteClock", "BlackClock", "SwitchButtonClockTop", "SwitchButtonClockBottom" })
                 Assert.Equal("00:05", Text(after, clock));

@@ -39,13 +39,6 @@ namespace Tests
             return Commands(START, TO_KEYPAD, Type(partnerCode), "wait 3");
         }
 
-        /// <summary>What each `show` printed, in order.</summary>
-        private static string[] Screens(string output)
-        {
-            return Regex.Split(output, "^> show\r?$", RegexOptions.Multiline).Skip(1)
-                .Select(screen => Regex.Split(screen, "^> ", RegexOptions.Multiline)[0]).ToArray();
-        }
-
         private static string Code(string screen)
         {
             return Regex.Match(screen, "PlayerCodeText: PLAYER #([1-9]{4})").Groups[1].Value;
@@ -58,7 +51,7 @@ namespace Tests
             {
                 // Offline: leaving the room goes back to Settings; connecting again shows the keypad,
                 // whose digits do nothing without network, and no room was visited yet.
-                string[] first = Screens(run.Play(Commands(START, TO_KEYPAD, "press ConnectButton", "wait 3", "show",
+                var first = HostRun.Shown(run.Play(Commands(START, TO_KEYPAD, "press ConnectButton", "wait 3", "show",
                     "press Digit5", "wait 1", "show", "press LastRoomButton", "wait 1", "show")));
                 string code = Code(first[0]);
                 Assert.NotEmpty(code);
@@ -66,7 +59,7 @@ namespace Tests
                 Assert.Contains("PartnerCodeText: JOIN PLAYER #\n", first[1]);
                 Assert.Contains("Tooltip: You have not visited any room yet!", first[2]);
 
-                string second = Screens(run.Play(Commands(START, "press ConnectButton", "wait 3", "show")))[0];
+                string second = HostRun.Shown(run.Play(Commands(START, "press ConnectButton", "wait 3", "show")))[0];
                 Assert.Equal(code, Code(second));
             }
         }
@@ -77,7 +70,7 @@ namespace Tests
             using (var run = new HostRun())
             {
                 string output = run.Play(ONLINE, Commands(Pair("9999"), "show", "partner join", "wait 1", "show"));
-                string[] screens = Screens(output);
+                var screens = HostRun.Shown(output);
                 string code = Code(screens[0]);
                 Assert.Contains("Android: request permission android.permission.RECORD_AUDIO", output);
                 Assert.Contains("SaveRoomCode => " + code + "9999", output);
@@ -92,7 +85,7 @@ namespace Tests
         {
             using (var run = new HostRun())
             {
-                string[] screens = Screens(run.Play(ONLINE, Commands(Pair("9999"), "wait 55", "show", "wait 8", "show")));
+                var screens = HostRun.Shown(run.Play(ONLINE, Commands(Pair("9999"), "wait 55", "show", "wait 8", "show")));
                 Assert.Contains("Tooltip: Waiting for a partner", screens[0]);
                 Assert.Contains("Tooltip: Other player did not enter the room", screens[1]);
                 Assert.Contains("PartnerCodeText: JOIN PLAYER #\n", screens[1]);
@@ -107,7 +100,7 @@ namespace Tests
                 string output = run.Play(ONLINE, Commands(START, TO_KEYPAD, Type("12"), "show", "press ClearCodeButton", "wait 1", "show",
                     Type("9999"), "wait 3", "press LastRoomButton", "wait 3", "show", "press LastRoomButton", "wait 3", "partner join", "wait 1", "show",
                     "press LobbyBackButton", "wait 3", "show"));
-                string[] screens = Screens(output);
+                var screens = HostRun.Shown(output);
                 string code = Code(screens[0]);
                 Assert.Contains("PartnerCodeText: JOIN PLAYER #12\n", screens[0]);
                 Assert.Contains("PartnerCodeText: JOIN PLAYER #\n", screens[1]);
@@ -125,7 +118,7 @@ namespace Tests
         {
             using (var run = new HostRun())
             {
-                string[] screens = Screens(run.Play(ONLINE, Commands(Pair("9999"), "partner join", "wait 1", "partner leave", "wait 4", "show",
+                var screens = HostRun.Shown(run.Play(ONLINE, Commands(Pair("9999"), "partner join", "wait 1", "partner leave", "wait 4", "show",
                     "wait 2", "show", "partner join", "wait 1", "show")));
                 Assert.Contains("PartnerCodeText: JOINED PLAYER #9999", screens[0]);
                 Assert.Contains("PartnerCodeText: ALONE IN ROOM", screens[1]);
@@ -159,7 +152,7 @@ namespace Tests
                 string output = run.Play(ONLINE, Commands(START, "press ConnectButton", "wait 3", "partner join", "wait 1", "partner leave", "wait 6", "show"));
                 Assert.Contains("SaveRoomCode => 127.0.0.1", output);
                 Assert.Contains("network_action=Photon player connected", output);
-                Assert.Contains("PartnerCodeText: LOCAL NETWORK", Screens(output)[0]);
+                Assert.Contains("PartnerCodeText: LOCAL NETWORK", HostRun.Shown(output)[0]);
             }
         }
 
@@ -172,16 +165,16 @@ namespace Tests
                     "card e2 0.3", "card e2 0.1", "card e4 0.3", "card e4 0.1", "wait 1", "card e4 0.3", "wait 2"));
                 Assert.Contains("No session loaded; Loading new session", first);
 
-                string[] screens = Screens(run.Play("tap HaveMarkerButton", "tap StartButton", "track settings on", "track board on", "wait 4",
+                var screens = HostRun.Shown(run.Play("tap HaveMarkerButton", "tap StartButton", "track settings on", "track board on", "wait 4",
                     "track card on", "show", "press ModesBackButton", "wait 3", "press UndoButton", "wait 3", "show"));
                 Assert.Contains("ModesBackButtonLabel: Back", screens[0]);
-                Assert.Contains("8 ........\n7 pppppppp\n6 ........\n5 ........\n4 ....P...\n3 ........\n2 PPPP.PPP\n1 ........\n  abcdefgh\n", screens[0]);
+                Assert.Contains("8 ........\n7 pppppppp\n6 ........\n5 ........\n4 ....P...\n3 ........\n2 PPPP.PPP\n1 ........\n  abcdefgh", screens[0]);
                 Assert.Contains("4 ........\n3 ........\n2 PPPPPPPP\n1 ........\n  abcdefgh\n", screens[1]);
 
                 // The save is this device's: another device id starts the default session.
                 string other = run.Play(new Dictionary<string, string> { { "GAME_DEVICE_ID", "other-device" } }, Commands(START, "show"));
                 Assert.Contains("No session loaded; Loading new session", other);
-                Assert.Contains("2 PPPPPPPP\n1 RNBQKBNR\n", Screens(other)[0]);
+                Assert.Contains("2 PPPPPPPP\n1 RNBQKBNR\n", HostRun.Shown(other)[0]);
             }
         }
     }

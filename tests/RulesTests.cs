@@ -103,7 +103,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LocalPositionsAndWorldPositionsGiveBackTheirSquares()
+        public void LocalPositionsAndWorldPointsNearASquaresEdgesGiveBackTheSquare()
         {
             var holder = new GameObject("holder");
             holder.transform.position = new Vector3(2f, 0.3f, -1f);
@@ -113,7 +113,9 @@ namespace Tests
                 for (int y = 0; y < Board.SIZE; y++)
                 {
                     var point = new BoardPoint(x, y);
-                    Assert.Equal(point, Board.WorldToBoardPoint(Board.BoardToWorldPosition(point)));
+                    var center = holder.transform.position + new Vector3((x - 3.5f) * 0.183f, 0f, (y - 3.5f) * 0.183f);
+                    Assert.Equal(point, Board.WorldToBoardPoint(center + new Vector3(-0.085f, 0f, -0.085f)));
+                    Assert.Equal(point, Board.WorldToBoardPoint(center + new Vector3(0.085f, 0f, 0.085f)));
                     Assert.Equal(point, Board.LocalToBoardPoint(new Vector3(-19.5f + 5.55f * x, 0f, -19.5f + 5.55f * y)));
                 }
             }

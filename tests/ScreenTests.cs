@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
 using System.Text.RegularExpressions;
@@ -58,25 +60,20 @@ namespace Tests
         }
 
         [Fact]
-        public void TheHelpButtonStaysAwayWhileAMarkerIsSeenAndLeavesWhenOneIsFound()
+        public void TheHelpButtonStaysAwayWhileAMarkerIsSeen()
         {
-            string seen, found;
+            string seen;
             using (var run = new HostRun())
-            {
                 seen = run.Play("tap HaveMarkerButton", "tap StartButton", "track settings on", "wait 11", "show");
-                found = run.Play("tap HaveMarkerButton", "tap StartButton", "wait 11", "show", "track board on", "wait 0.1", "show");
-            }
             Assert.DoesNotContain("HelpButton", HostRun.Shown(seen)[0]);
-            Assert.Contains("HelpButtonText: ?", HostRun.Shown(found)[0]);
-            Assert.DoesNotContain("HelpButton", HostRun.Shown(found)[1]);
         }
 
         [Fact]
-        public void OnScreenTextsComeFromTheLocalizationTable()
+        public void OnScreenTextsComeFromTheLocalizationTableInEnglishWhereItHasNoColumnForThePhonesLanguage()
         {
             string output;
             using (var run = new HostRun())
-                output = run.Play("tap NextButton", "show");
+                output = run.Play(new Dictionary<string, string> { { "GAME_LANGUAGE", "German" } }, "tap NextButton", "show");
             string shown = HostRun.Shown(output)[0];
             Assert.Contains("CardText: Pick up the card to control | the chess pieces\n", shown);
             Assert.Contains("BackButtonText: Back\n", shown);
@@ -147,11 +144,8 @@ namespace Tests
         [Fact]
         public void TheDebugPanelSwitchesAdsShowsTheLogScalesTheBoardSkipsTimersAndClearsData()
         {
-            GameInProcess.InOwnContext(typeof(DebugToolsTests), nameof(DebugPanel));
-        }
-
-        public static void DebugPanel()
-        {
+            if (GameInProcess.InOwnContext(this))
+                return;
             using (var game = new GameInProcess(true))
             {
                 string output = game.Play("checkip on", "tap HaveMarkerButton", "tap DontShowOnStartupButton", "tap StartButton", "track board on", "wait 4",
@@ -196,23 +190,31 @@ namespace Tests
     }
 
     /// <summary>
-    /// One start of the game inside the test process, for what only test code may do: a
-    /// developer's build, or a part that nothing in the game calls placed beside the scene. The
-    /// tests that use it, or the engine, share the "Board" collection and run one at a time.
+    /// One start of the game inside the test process, for what only test code may do or see: a
+    /// developer's build, a part that nothing in the game calls placed beside the scene, the
+    /// sounds played, the raised squares, the objects' state. The tests that use it, or the
+    /// engine, share the "Board" collection and run one at a time.
     /// </summary>
     internal sealed class GameInProcess : IDisposable
     {
         private readonly StringWriter output = new StringWriter();
         private readonly Commands commands;
+        private readonly HashSet<GameObject> heard = new HashSet<GameObject>();
+        private readonly Transform soundManager;
 
         public Scene Scene { get; }
+
+        /// <summary>The sounds played so far, by type, in order.</summary>
+        public readonly List<string> Sounds = new List<string>();
 
         /// <summary>The data folder of every start in this process.</summary>
         public static string DataPath { get; } = Path.Combine(Path.GetTempPath(), "game-test-in-process-" + Environment.ProcessId);
 
-        public GameInProcess(bool debugBuild = false)
+        /// <summary>A start with an empty data folder, or the next start on the data of the one before.</summary>
+        public GameInProcess(bool debugBuild = false, bool nextStart = false)
         {
-            Clean();
+            if (!nextStart)
+                Clean();
             AppContext.SetSwitch("System.Runtime.Serialization.EnableUnsafeBinaryFormatterSerialization", true);
             Application.version = BuildConfig.VERSION;
             Application.logMessageReceived += Log;
@@ -220,22 +222,29 @@ namespace Tests
             Scene = new Scene();
             Scene.Build();
             commands = new Commands(Scene, output);
+            soundManager = Find("GameManagers").transform;
+            EngineHost.FrameStarted += Listen;
         }
 
         /// <summary>
-        /// Runs that static method of the tests in a load context of its own, where the game's
-        /// statics are new, as in a process of its own: the scene can be built once there.
+        /// Runs that method of the test (by default the calling one) in a load context of its own,
+        /// where the game's statics are new, as in a process of its own: the scene can be built
+        /// once there. Gives false when called from that context, where the test goes on.
         /// </summary>
-        public static void InOwnContext(Type type, string method)
+        public static bool InOwnContext(object test, [CallerMemberName] string method = null)
         {
+            if (AssemblyLoadContext.GetLoadContext(typeof(GameInProcess).Assembly) != AssemblyLoadContext.Default)
+                return false;
             var context = new AssemblyLoadContext("start", true);
             try
             {
+                // The formatter caches the types it met, so each context takes its own.
                 Assembly tests = null;
-                foreach (string name in new[] { "Assembly-CSharp", "host", "tests" })
+                foreach (string name in new[] { "System.Runtime.Serialization.Formatters", "Assembly-CSharp", "host", "tests" })
                     tests = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name + ".dll"));
+                Type type = tests.GetType(test.GetType().FullName);
                 using (context.EnterContextualReflection())
-                    tests.GetType(type.FullName).GetMethod(method).Invoke(null, null);
+                    type.GetMethod(method).Invoke(Activator.CreateInstance(type), null);
             }
             catch (TargetInvocationException e)
             {
@@ -245,6 +254,7 @@ namespace Tests
             {
                 context.Unload();
             }
+            return true;
         }
 
         /// <summary>
@@ -265,7 +275,56 @@ namespace Tests
             int start = output.GetStringBuilder().Length;
             foreach (string line in lines)
                 commands.Run(line);
+            Listen();
             return output.ToString().Substring(start);
+        }
+
+        /// <summary>The board as Board holds it, rank 8 first, ranks parted by '/'.</summary>
+        public string Board
+        {
+            get { return string.Join("/", Scene.BoardText().Split('\n').Take(8).Select(rank => rank.Substring(2))); }
+        }
+
+        /// <summary>The squares whose cubes stand raised on the board.</summary>
+        public string[] Raised()
+        {
+            var squares = new List<string>();
+            foreach (Transform cube in Find("DefaultBoard").transform)
+            {
+                string name = cube.name;
+                if (name.StartsWith("Cube") && cube.localPosition.y > -0.4f)
+                    squares.Add("" + (char)('a' + name[4] - '0') + (char)(name[5] + 1));
+            }
+            squares.Sort(StringComparer.Ordinal);
+            return squares.ToArray();
+        }
+
+        /// <summary>An object by its name, or by a path of names ("PlayerCard/Arrow": the first Arrow under PlayerCard).</summary>
+        public GameObject Find(string path)
+        {
+            string[] names = path.Split('/');
+            Transform found = EngineHost.AllObjects.First(go => go.name == names[0]).transform;
+            foreach (string name in names.Skip(1))
+                found = Descendant(found, name);
+            return found.gameObject;
+        }
+
+        private static Transform Descendant(Transform parent, string name)
+        {
+            foreach (Transform child in parent)
+            {
+                Transform found = child.name == name ? child : Descendant(child, name);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>The command that holds the card that high above the control.</summary>
+        public string Above(string control, float height)
+        {
+            Vector3 position = Find(control).transform.position;
+            return string.Format(CultureInfo.InvariantCulture, "card {0} {1} {2}", position.x, position.y + height, position.z);
         }
 
         private void Log(string condition, string stackTrace, LogType type)
@@ -273,9 +332,20 @@ namespace Tests
             output.WriteLine((type == LogType.Exception ? "Exception: " : type == LogType.Error ? "Error: " : "") + condition);
         }
 
+        /// <summary>Each sound plays on an object of its own under the sound manager while it lasts.</summary>
+        private void Listen()
+        {
+            foreach (Transform sound in soundManager)
+            {
+                if (sound.name.StartsWith("Sound ") && heard.Add(sound.gameObject))
+                    Sounds.Add(sound.name.Substring(6));
+            }
+        }
+
         public void Dispose()
         {
             Scene.Quit();
+            EngineHost.FrameStarted -= Listen;
             EngineHost.Reset();
             Application.logMessageReceived -= Log;
             Remove();

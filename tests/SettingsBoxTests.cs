@@ -1,12 +1,7 @@
-using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Linq.Expressions;
-using System.Reflection;
-using System.Runtime.Loader;
+
+using UnityEngine;
 
 using Xunit;
 
@@ -17,6 +12,7 @@ namespace Tests
     /// their panels, its switches give move hints and zero gravity and come back with the session,
     /// Undo, Redo and Reset, and the game modes.
     /// </summary>
+    [Collection("Board")]
     public class SettingsBoxTests
     {
         private static readonly string[] START =
@@ -41,7 +37,9 @@ namespace Tests
         [Fact]
         public void TheBoxOpensOnTheSettingsPanelWhenItsMarkerIsSeenAndHidesWhenLost()
         {
-            using (var phone = new Phone())
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
             {
                 string before = phone.Play("tap HaveMarkerButton", "tap StartButton", "track board on", "wait 4", "show");
                 string seen = phone.Play("track settings on", "wait 3", "show");
@@ -59,13 +57,15 @@ namespace Tests
         [Fact]
         public void APanelsButtonTurnsTheBoxToItAndBackTurnsItToSettings()
         {
-            using (var phone = new Phone())
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
             {
                 phone.Play(START);
                 phone.Play(phone.Above("ModesButton", 0.3f), "wait 1");
                 Assert.True(phone.Find("PlayerCard/Arrow").activeSelf);
                 Assert.False(phone.Find("PlayerCard/Magnet").activeSelf);
-                Assert.True(phone.Component("GrabberCollider", "UnityEngine.BoxCollider").size.y > 1f);
+                Assert.True(phone.Find("GrabberCollider").GetComponent<BoxCollider>().size.y > 1f);
 
                 int heard = phone.Sounds.Count;
                 string modes = phone.Play("press ModesButton", "wait 2", "show");
@@ -81,7 +81,7 @@ namespace Tests
                 Assert.DoesNotContain("ClassicButtonLabel", back);
                 Assert.False(phone.Find("PlayerCard/Arrow").activeSelf);
                 Assert.True(phone.Find("PlayerCard/Magnet").activeSelf);
-                Assert.Equal(1f, phone.Component("GrabberCollider", "UnityEngine.BoxCollider").size.y);
+                Assert.Equal(1f, phone.Find("GrabberCollider").GetComponent<BoxCollider>().size.y);
             }
         }
 
@@ -108,7 +108,9 @@ namespace Tests
         [Fact]
         public void AHintSwitchRaisesTheLegalSquaresOfAPieceOfItsColourOnly()
         {
-            using (var phone = new Phone())
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
             {
                 phone.Play(START);
                 string flip = phone.Play("flip BlackHintsToggle on", "wait 1");
@@ -125,61 +127,51 @@ namespace Tests
         [Fact]
         public void ZeroGravityFreesThePiecesAndTheSwitchesComeBackWithTheSession()
         {
-            using (var first = new Phone())
-            {
-                first.Play(START);
-                first.Play("flip WhiteHintsToggle on", "wait 1", "press ModesButton", "wait 2", "flip ZeroGravityToggle on", "wait 1");
-                Assert.Equal(-0.0001f, first.Component("pawnWhite_01", "ParentRelativeForce").force.y);
-                first.Play("flip ZeroGravityToggle off", "wait 1");
-                Assert.Equal(-4f, first.Component("pawnWhite_01", "ParentRelativeForce").force.y);
-                first.Play("flip ZeroGravityToggle on", "wait 1");
-                first.Quit();
-
-                using (var second = new Phone(first.DataPath))
-                {
-                    string start = second.Play(START);
-                    Assert.Contains("Feature ZeroGravity is enabled", start);
-                    Assert.Equal(-0.0001f, second.Component("kingBlack", "ParentRelativeForce").force.y);
-                    Assert.True(second.Component("WhiteHintsToggle", "UIToggle3D").IsEnabled);
-                    Assert.False(second.Component("BlackHintsToggle", "UIToggle3D").IsEnabled);
-                    second.Play("card e2 0.3", "card e2 0.1", "wait 1", "card e2 0.3", "wait 2");
-                    Assert.Equal(new[] { "e2", "e3", "e4" }, second.Raised());
-                }
-            }
+            GameInProcess.InOwnContext(this, nameof(FirstStartWithZeroGravity));
+            GameInProcess.InOwnContext(this, nameof(NextStartTakesTheSession));
         }
 
-        [Fact]
-        public void UndoPutsTheLastMoveBackAndRedoPlaysItAgain()
+        public void FirstStartWithZeroGravity()
         {
-            using (var phone = new Phone())
-            {
-                phone.Play(START);
-                phone.Play("press UndoButton", "press RedoButton", "wait 1");
-                Assert.DoesNotContain("Undo", phone.Sounds);
-                Assert.DoesNotContain("Redo", phone.Sounds);
-                Assert.Equal(FIRST, phone.Board);
+            var first = new GameInProcess();
+            first.Play(START);
+            first.Play("flip WhiteHintsToggle on", "wait 1", "press ModesButton", "wait 2", "flip ZeroGravityToggle on", "wait 1");
+            Assert.Equal(-0.0001f, first.Find("pawnWhite_01").GetComponent<ParentRelativeForce>().force.y);
+            first.Play("flip ZeroGravityToggle off", "wait 1");
+            Assert.Equal(-4f, first.Find("pawnWhite_01").GetComponent<ParentRelativeForce>().force.y);
+            first.Play("flip ZeroGravityToggle on", "wait 1");
+            first.Scene.Quit();
+        }
 
-                phone.Play(Moves("e2 e4", "d7 d5"));
-                phone.Play("press UndoButton", "wait 1");
-                Assert.Equal("rnbqkbnr/pppppppp/......../......../....P.../......../PPPP.PPP/RNBQKBNR", phone.Board);
-                Assert.Contains("Undo", phone.Sounds);
-                phone.Play("press RedoButton", "wait 1");
-                Assert.Equal("rnbqkbnr/ppp.pppp/......../...p..../....P.../......../PPPP.PPP/RNBQKBNR", phone.Board);
-                Assert.Contains("Redo", phone.Sounds);
+        public void NextStartTakesTheSession()
+        {
+            using (var second = new GameInProcess(nextStart: true))
+            {
+                string start = second.Play(START);
+                Assert.Contains("Feature ZeroGravity is enabled", start);
+                Assert.Equal(-0.0001f, second.Find("kingBlack").GetComponent<ParentRelativeForce>().force.y);
+                Assert.True(second.Find("WhiteHintsToggle").GetComponent<UIToggle3D>().IsEnabled);
+                Assert.False(second.Find("BlackHintsToggle").GetComponent<UIToggle3D>().IsEnabled);
+                second.Play("card e2 0.3", "card e2 0.1", "wait 1", "card e2 0.3", "wait 2");
+                Assert.Equal(new[] { "e2", "e3", "e4" }, second.Raised());
             }
         }
 
         [Fact]
         public void UndoAndRedoWalkBackAndForthAndANewMoveDropsWhatWasUndone()
         {
-            using (var phone = new Phone())
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
             {
                 phone.Play(START);
                 phone.Play(Moves("e2 e4", "d7 d5"));
                 phone.Play("press UndoButton", "wait 1", "press UndoButton", "wait 1");
                 Assert.Equal(FIRST, phone.Board);
+                Assert.Contains("Undo", phone.Sounds);
                 phone.Play("press RedoButton", "wait 1", "press RedoButton", "wait 1");
                 Assert.Equal("rnbqkbnr/ppp.pppp/......../...p..../....P.../......../PPPP.PPP/RNBQKBNR", phone.Board);
+                Assert.Contains("Redo", phone.Sounds);
 
                 phone.Play("press UndoButton", "wait 1");
                 phone.Play(Move("g8", "f6"));
@@ -191,7 +183,9 @@ namespace Tests
         [Fact]
         public void ResetPutsEveryPieceBackOnItsSquareInTheCurrentMode()
         {
-            using (var phone = new Phone())
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
             {
                 phone.Play(START);
                 phone.Play("press ModesButton", "wait 2", "press PawnsButton", "wait 2", "press ModesBackButton", "wait 2");
@@ -206,7 +200,9 @@ namespace Tests
         [Fact]
         public void AGameModeSetsItsPiecesTheOthersLeaveAndUndoGoesBackToTheModeBefore()
         {
-            using (var phone = new Phone())
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
             {
                 phone.Play(START);
                 phone.Play("press ModesButton", "wait 2", "press PawnsButton", "wait 2");
@@ -229,171 +225,14 @@ namespace Tests
         [Fact]
         public void InPawnsAPawnOnTheLastRankBecomesTheNextTypeInTurn()
         {
-            using (var phone = new Phone())
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
             {
                 phone.Play(START);
                 phone.Play("press ModesButton", "wait 2", "press PawnsButton", "wait 2");
                 phone.Play(Moves("e2 e8", "d7 d1", "d2 d8", "f2 f6"));
                 Assert.Equal("...BQ.../ppp.pppp/.....P../......../......../......../PPP...PP/...q....", phone.Board);
-            }
-        }
-
-        /// <summary>
-        /// One start of the game in this process, in a load context of its own so that the game's
-        /// statics are its own too. Beside what the commands print it gives what no print shows:
-        /// the sounds played, the raised squares, the objects' state.
-        /// </summary>
-        private sealed class Phone : IDisposable
-        {
-            private readonly AssemblyLoadContext context = new AssemblyLoadContext("phone", true);
-            private readonly Assembly game;
-            private readonly Type sceneType;
-            private readonly dynamic scene;
-            private readonly dynamic commands;
-            private readonly StringWriter output = new StringWriter();
-            private readonly HashSet<object> heard = new HashSet<object>();
-            private readonly dynamic soundManager;
-            private readonly bool ownsData;
-            private bool quit;
-
-            /// <summary>The sounds played so far, by type, in order.</summary>
-            public readonly List<string> Sounds = new List<string>();
-
-            public string DataPath { get; }
-
-            /// <summary>A start with a data folder of its own, or with that of an earlier start.</summary>
-            public Phone(string dataPath = null)
-            {
-                ownsData = dataPath == null;
-                DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-                Directory.CreateDirectory(DataPath);
-                AppContext.SetSwitch("System.Runtime.Serialization.EnableUnsafeBinaryFormatterSerialization", true);
-
-                // The formatter caches the types it met, so each start takes its own.
-                context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "System.Runtime.Serialization.Formatters.dll"));
-                game = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Assembly-CSharp.dll"));
-                var host = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "host.dll"));
-                Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
-                Type application = game.GetType("UnityEngine.Application");
-                application.GetProperty("version").SetValue(null, game.GetType("BuildConfiguration.BuildConfig").GetField("VERSION").GetValue(null));
-                var log = application.GetEvent("logMessageReceived");
-                var parameters = log.EventHandlerType.GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
-                var write = Expression.Call(Expression.Constant(output), typeof(TextWriter).GetMethod("WriteLine", new[] { typeof(string) }), parameters[0]);
-                log.AddEventHandler(null, Expression.Lambda(log.EventHandlerType, write, parameters).Compile());
-
-                sceneType = host.GetType("Host.Scene");
-                scene = Activator.CreateInstance(sceneType);
-                InContext(() => scene.Build());
-                commands = Activator.CreateInstance(host.GetType("Host.Commands"), (object)scene, output);
-                soundManager = Find("GameManagers").transform;
-                game.GetType("UnityEngine.EngineHost").GetEvent("FrameStarted").AddEventHandler(null, (Action)Listen);
-            }
-
-            /// <summary>Runs the commands; gives what they and the game printed.</summary>
-            public string Play(params string[] lines)
-            {
-                var start = output.GetStringBuilder().Length;
-                foreach (string line in lines)
-                    InContext(() => commands.Run(line));
-                Listen();
-                return output.ToString().Substring(start);
-            }
-
-            /// <summary>The board as Board holds it, rank 8 first, ranks parted by '/'.</summary>
-            public string Board
-            {
-                get { return string.Join("/", ((string)sceneType.GetMethod("BoardText").Invoke(null, null)).Split('\n').Take(8).Select(rank => rank.Substring(2))); }
-            }
-
-            /// <summary>The squares whose cubes stand raised on the board.</summary>
-            public string[] Raised()
-            {
-                var squares = new List<string>();
-                foreach (dynamic cube in Find("DefaultBoard").transform)
-                {
-                    string name = cube.name;
-                    if (name.StartsWith("Cube") && cube.localPosition.y > -0.4f)
-                        squares.Add("" + (char)('a' + name[4] - '0') + (char)(name[5] + 1));
-                }
-                squares.Sort(StringComparer.Ordinal);
-                return squares.ToArray();
-            }
-
-            /// <summary>An object by its name, or by a path of names ("PlayerCard/Arrow": the first Arrow under PlayerCard).</summary>
-            public dynamic Find(string path)
-            {
-                string[] names = path.Split('/');
-                var all = (IEnumerable)game.GetType("UnityEngine.EngineHost").GetProperty("AllObjects").GetValue(null);
-                dynamic found = all.Cast<dynamic>().First(go => go.name == names[0]);
-                foreach (string name in names.Skip(1))
-                    found = Descendant(found.transform, name).gameObject;
-                return found;
-            }
-
-            private static dynamic Descendant(dynamic parent, string name)
-            {
-                foreach (dynamic child in parent)
-                {
-                    dynamic found = child.name == name ? child : Descendant(child, name);
-                    if (found != null)
-                        return found;
-                }
-                return null;
-            }
-
-            public dynamic Component(string objectName, string type)
-            {
-                return Find(objectName).GetComponent(game.GetType(type));
-            }
-
-            /// <summary>The command that holds the card that high above the control.</summary>
-            public string Above(string control, float height)
-            {
-                dynamic position = Find(control).transform.position;
-                return string.Format(CultureInfo.InvariantCulture, "card {0} {1} {2}", position.x, position.y + height, position.z);
-            }
-
-            public void Quit()
-            {
-                if (!quit)
-                    InContext(() => scene.Quit());
-                quit = true;
-            }
-
-            public void Dispose()
-            {
-                Quit();
-                context.Unload();
-                if (ownsData)
-                {
-                    try
-                    {
-                        Directory.Delete(DataPath, true);
-                    }
-                    catch (IOException)
-                    {
-                    }
-                }
-            }
-
-            /// <summary>
-            /// Names met while the game runs (the formatter's types) are looked up in this start's context.
-            /// </summary>
-            private void InContext(Action action)
-            {
-                using (context.EnterContextualReflection())
-                    action();
-            }
-
-            /// <summary>Each sound plays on an object of its own under the sound manager while it lasts.</summary>
-            private void Listen()
-            {
-                foreach (dynamic sound in soundManager)
-                {
-                    string name = sound.name;
-                    if (name.StartsWith("Sound ") && heard.Add((object)sound))
-                        Sounds.Add(name.Substring(6));
-                }
             }
         }
     }

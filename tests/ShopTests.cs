@@ -49,12 +49,6 @@ namespace Tests
             return run.Play(settings, SHOP.Concat(commands).ToArray());
         }
 
-        /// <summary>What each `show` printed above its board, in order.</summary>
-        private static List<string> Shown(string output)
-        {
-            return Regex.Matches(output, "> show\n(.*?)8 [^\n]*\n", RegexOptions.Singleline).Select(m => m.Groups[1].Value).ToList();
-        }
-
         private static List<string> Probes(string output)
         {
             return Regex.Matches(output, "\\[probe\\] (.*)").Select(m => m.Groups[1].Value).ToList();
@@ -66,7 +60,7 @@ namespace Tests
             string output;
             using (var run = new HostRun())
                 output = Play(run, Settings(), "show", "press FirstSideNextButton", "wait 2", "show");
-            var pages = Shown(output);
+            var pages = HostRun.Shown(output);
             Assert.Contains("DefaultName: Default\nDefaultEquipButtonLabel: Equip\n", pages[0]);
             Assert.DoesNotContain("DefaultBuy", pages[0]);
             Assert.Contains("MagicBuyButtonLabel: $1.99\nMagicWatchAdButtonLabel: Watch ad\n", pages[0]);
@@ -92,7 +86,7 @@ namespace Tests
             Assert.Contains("purchase of theme_105 not paid", output);
             Assert.DoesNotContain("Owned", output);
             Assert.DoesNotContain("Skins:", output);
-            var shown = Shown(output);
+            var shown = HostRun.Shown(output);
             Assert.Contains("MagicBuyButtonLabel: $1.99", shown[0]);
             Assert.DoesNotContain("theme_102", output);
             Assert.Contains("Tooltip: Please turn on internet access in order to try or purchase a Collection", shown[1]);
@@ -109,8 +103,8 @@ namespace Tests
             }
             Assert.Contains("Magic state set to Owned", bought);
             Assert.StartsWith("skin=Magic ", Probes(bought).Single());
-            Assert.Contains("MagicEquipButtonLabel: Equip", Shown(bought)[0]);
-            Assert.DoesNotContain("MagicBuy", Shown(bought)[0]);
+            Assert.Contains("MagicEquipButtonLabel: Equip", HostRun.Shown(bought)[0]);
+            Assert.DoesNotContain("MagicBuy", HostRun.Shown(bought)[0]);
             Assert.Contains("Magic state set to Owned", again);
         }
 
@@ -145,7 +139,7 @@ namespace Tests
                     "press MagicWatchAdButton", "wait 2", "show", "wait 10", "show", "press DefaultEquipButton", "wait 10", "show");
                 second = run.Play(Settings(), SHOP.Concat(new[] { "show", "press MagicWatchAdButton", "wait 10", "show" }).ToArray());
             }
-            var shown = Shown(first);
+            var shown = HostRun.Shown(first);
             Assert.Contains("result: Skipped", first);
             Assert.Contains("MagicWatchAdButtonLabel: Watch ad", shown[0]);
             Assert.Matches("PlayerArmCountdownSeconds: [123]\n", shown[1]);
@@ -156,7 +150,7 @@ namespace Tests
             Assert.Contains("MagicWatchAdButtonLabel: Watch ad", shown[3]);
             Assert.Equal("Settings skin Default", Regex.Matches(first, "Settings skin \\w+").Last().Value);
 
-            var again = Shown(second);
+            var again = HostRun.Shown(second);
             Assert.Contains("MagicWatchAdButtonLabel: Watch ad", again[0]);
             Assert.DoesNotContain("[Ads stand-in]", second);
             Assert.Matches("MagicTimer: 14:[34]\\d\n", again[1]);
@@ -175,7 +169,7 @@ namespace Tests
                     "press MagicWatchAdButton", "wait 14", "show"
                 }).ToArray());
             }
-            var shown = Shown(output);
+            var shown = HostRun.Shown(output);
             Assert.Matches("HolographicTimer: 14:5\\d\n", shown[0]);
             Assert.Contains("MagicWatchAdButtonLabel: Watch ad", shown[0]);
             Assert.Matches("MagicTimer: 00:0\\d\n", shown[1]);

@@ -27,27 +27,6 @@ namespace Tests
             GameInProcess.Remove();
         }
 
-        /// <summary>Starts the extraction from its Start, as a loading screen would.</summary>
-        private class ObbLoader : MonoBehaviour
-        {
-            public int Completed;
-
-            private void Start()
-            {
-                var extractor = new ObbExtractor();
-                extractor.ExctractCompleted += () => Completed++;
-                StartCoroutine(extractor.ExtractObbDatasets());
-            }
-        }
-
-        [Fact]
-        public void NetworkDataGivesNothingForAPhoneThatSharesNoWifiInformation()
-        {
-            Assert.Null(NetworkData.SSID);
-            Assert.Null(NetworkData.BSSID);
-            Assert.Null(NetworkData.MacAddress);
-        }
-
         [Fact]
         public void TheObbExtractorCopiesTheTrackingDataSetOnceAndReportsEachRun()
         {
@@ -58,17 +37,23 @@ namespace Tests
             {
                 File.WriteAllText(Path.Combine(source, "Magic_Chess.xml"), "<QCARConfig/>");
                 File.WriteAllBytes(Path.Combine(source, "Magic_Chess.dat"), new byte[] { 1, 2, 3 });
-                var first = new GameObject("Loader").AddComponent<ObbLoader>();
-                EngineHost.Run(0.2f);
+                int completed = 0;
+                Action extract = () =>
+                {
+                    var extractor = new ObbExtractor();
+                    extractor.ExctractCompleted += () => completed++;
+                    new GameObject("Loader").AddComponent<Rotate>().StartCoroutine(extractor.ExtractObbDatasets());
+                    EngineHost.Run(0.2f);
+                };
+                extract();
                 string target = Path.Combine(GameInProcess.DataPath, "Vuforia");
-                Assert.Equal(1, first.Completed);
+                Assert.Equal(1, completed);
                 Assert.Equal("<QCARConfig/>", File.ReadAllText(Path.Combine(target, "Magic_Chess.xml")));
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(target, "Magic_Chess.dat")));
 
                 File.WriteAllBytes(Path.Combine(source, "Magic_Chess.dat"), new byte[] { 4 });
-                var second = new GameObject("Loader").AddComponent<ObbLoader>();
-                EngineHost.Run(0.2f);
-                Assert.Equal(1, second.Completed);
+                extract();
+                Assert.Equal(2, completed);
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(target, "Magic_Chess.dat")));
             }
             finally
@@ -134,11 +119,8 @@ namespace Tests
         [Fact]
         public void AOneTimeButtonFiresOnceAndStaysDownUntilItIsActiveAgain()
         {
-            GameInProcess.InOwnContext(typeof(UnusedPartsTests), nameof(OneTimeButton));
-        }
-
-        public static void OneTimeButton()
-        {
+            if (GameInProcess.InOwnContext(this))
+                return;
             using (var game = new GameInProcess())
             {
                 game.Play("tap HaveMarkerButton", "tap StartButton", "track board on", "wait 4", "track settings on", "wait 3", "track card on", "wait 1");

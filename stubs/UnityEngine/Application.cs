@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application, SystemInfo and Screen: paths and the device id from settings (GAME_DATA_PATH, GAME_DEVICE_ID), values the host sets, and prints for what a phone would do.
+// Stand-in for Unity's Application, SystemInfo and Screen: paths, the device id and the phone's language from settings (GAME_DATA_PATH, GAME_DEVICE_ID, GAME_LANGUAGE), values the host sets, and prints for what a phone would do.
 using System;
 using System.IO;
 
@@ -6,7 +6,49 @@ namespace UnityEngine
 {
     public enum SystemLanguage
     {
-        English = 10
+        Afrikaans = 0,
+        Arabic = 1,
+        Basque = 2,
+        Belarusian = 3,
+        Bulgarian = 4,
+        Catalan = 5,
+        Chinese = 6,
+        Czech = 7,
+        Danish = 8,
+        Dutch = 9,
+        English = 10,
+        Estonian = 11,
+        Faroese = 12,
+        Finnish = 13,
+        French = 14,
+        German = 15,
+        Greek = 16,
+        Hebrew = 17,
+        Hungarian = 18,
+        Icelandic = 19,
+        Indonesian = 20,
+        Italian = 21,
+        Japanese = 22,
+        Korean = 23,
+        Latvian = 24,
+        Lithuanian = 25,
+        Norwegian = 26,
+        Polish = 27,
+        Portuguese = 28,
+        Romanian = 29,
+        Russian = 30,
+        SerboCroatian = 31,
+        Slovak = 32,
+        Slovenian = 33,
+        Spanish = 34,
+        Swedish = 35,
+        Thai = 36,
+        Turkish = 37,
+        Ukrainian = 38,
+        Vietnamese = 39,
+        ChineseSimplified = 40,
+        ChineseTraditional = 41,
+        Unknown = 42
     }
 
     public enum NetworkReachability
@@ -57,7 +99,8 @@ namespace UnityEngine
 
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+        // The phone's language, named by the setting GAME_LANGUAGE; English when it names none.
+        public static SystemLanguage systemLanguage => Enum.TryParse(Environment.GetEnvironmentVariable("GAME_LANGUAGE"), out SystemLanguage language) ? language : SystemLanguage.English;
 
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
