@@ -223,6 +223,8 @@ namespace Host
         {
             if (!controls.TryGetValue(name, out GameObject control) || control == null)
                 throw new ArgumentException("no button or switch " + name);
+            if (!control.activeInHierarchy)
+                throw new ArgumentException(name + " is not in view");
             return control;
         }
 
