@@ -1,11 +1,15 @@
+using System;
 using System.Collections.Generic;
 
 using UnityEngine;
 
+using Vuforia;
+
 namespace Host
 {
     /// <summary>
-    /// The board marker: the board with its three skins, the table, and the 32 pieces.
+    /// The board marker (flat, or the book with GAME_BOARD_MARKER=book): the board with its three
+    /// skins, the table, and the 32 pieces.
     /// </summary>
     public partial class Scene
     {
@@ -35,7 +39,14 @@ namespace Host
         private void BuildBoard()
         {
             ChessboardTrackingHandler handler;
-            var trackable = Marker("board", "ChessBoardTarget", out handler);
+            TrackableBehaviour trackable;
+            if (Environment.GetEnvironmentVariable("GAME_BOARD_MARKER") == "book")
+            {
+                trackable = Marker("board", "BookTarget", out BookTrackingHandler book);
+                handler = book;
+            }
+            else
+                trackable = Marker("board", "ChessBoardTarget", out handler);
             boardRoot = trackable.gameObject;
             arHolder = Child(boardRoot, "ARHolder");
             Set(handler, "ARHolder", arHolder, "markerImage", new Texture2D());
@@ -44,20 +55,10 @@ namespace Host
             BuildTable();
 
             var revealerObject = Child(arHolder, "BoardRevealer");
-            var animator = revealerObject.AddComponent<Animator>();
-            var controller = Controller("BoardReveal", "Idle");
-            controller.AddState("Reveal", 1f, false, "Idle");
-            controller.AddEvent("Reveal", 0f, "Animator_BeforeReveal");
-            controller.AddEvent("Reveal", 1f, "Animator_AfterReveal");
-            controller.AddTrigger("Reveal", "Reveal");
-            controller.AddState("FullReveal", 2f, false, "Idle");
-            controller.AddEvent("FullReveal", 0f, "Animator_BeforeFullReveal");
-            controller.AddEvent("FullReveal", 0.9f, "Animator_MiddleOfFullReveal");
-            controller.AddEvent("FullReveal", 1.1f, "Animator_AfterMiddleOfFullReveal");
-            controller.AddEvent("FullReveal", 2f, "Animator_AfterFullReveal");
-            controller.AddTrigger("FullReveal", "FullReveal");
-            animator.runtimeAnimatorController = controller;
+            revealerObject.AddComponent<Animator>().runtimeAnimatorController = RevealController("BoardReveal");
             boardRevealer = Add<BoardRevealer>(revealerObject, "afterRevealDelay", 1f, "invisibleMaterial", new Material("Invisible"));
+            if (handler is BookTrackingHandler)
+                BuildBook(handler);
 
             piecesHolder = Child(arHolder, "ChessPieces");
             piecesHolder.transform.localScale = ONE * HOLDER_SCALE;
@@ -274,6 +275,69 @@ namespace Host
                 controller.AddTrigger("attack_" + i, attack);
             }
             return controller;
+        }
+
+        /// <summary>
+        /// The reveal's placeholder controller: Reveal and FullReveal fire BoardRevealer's animation
+        /// events in order and go back to Idle, the revealed pose.
+        /// </summary>
+        private static PlaceholderAnimatorController RevealController(string name)
+        {
+            var controller = Controller(name, "Idle");
+            controller.AddState("Reveal", 1f, false, "Idle");
+            controller.AddEvent("Reveal", 0f, "Animator_BeforeReveal");
+            controller.AddEvent("Reveal", 1f, "Animator_AfterReveal");
+            controller.AddTrigger("Reveal", "Reveal");
+            controller.AddState("FullReveal", 2f, false, "Idle");
+            controller.AddEvent("FullReveal", 0f, "Animator_BeforeFullReveal");
+            controller.AddEvent("FullReveal", 0.9f, "Animator_MiddleOfFullReveal");
+            controller.AddEvent("FullReveal", 1.1f, "Animator_AfterMiddleOfFullReveal");
+            controller.AddEvent("FullReveal", 2f, "Animator_AfterFullReveal");
+            controller.AddTrigger("FullReveal", "FullReveal");
+            return controller;
+        }
+
+        /// <summary>
+        /// The book the board marker is printed in, in the marker's frame: its cover hinged at the
+        /// board's edge and lying open (the pose the animator's Idle holds) with the depth mask and
+        /// the collider that BookOpener switches as the cover turns, the cover's physics twin, and
+        /// two shadow receivers. Its animator plays the reveal as the board's does.
+        /// </summary>
+        private void BuildBook(ChessboardTrackingHandler handler)
+        {
+            var bookHolder = Child(boardRoot, "BookHolder");
+            var hinge = new Vector3(-0.56f, 0.03f, 0.132f);
+            var cover = Child(bookHolder, "Cover", hinge);
+            cover.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
+            Art(cover, new Vector3(1f, 0.01f, 1f));
+            var mask = Child(cover, "Mask");
+            Art(mask);
+            var openCollider = Child(cover, "OpenCoverCollider");
+            Box(openCollider, new Vector3(0.5f, 0.01f, 1f), false, new Vector3(0.25f, 0f, 0f));
+            var physicsCover = Child(bookHolder, "PhysicsCover", hinge);
+            physicsCover.transform.localRotation = cover.transform.localRotation;
+            Box(physicsCover, new Vector3(0.5f, 0.01f, 1f), false, new Vector3(0.25f, -0.035f, 0f));
+            Add<BookOpener>(cover, "physicsBookcover", physicsCover.AddComponent<BookCollider>(), "mask", mask, "collider", openCollider);
+            var receivers = new Transform[2];
+            for (int i = 0; i < receivers.Length; i++)
+            {
+                receivers[i] = Child(bookHolder, "ShadowReceiver" + i, new Vector3(0f, 0.01f, 0f)).transform;
+                Art(receivers[i].gameObject);
+            }
+            Set(handler, "bookAnimator", RevealController("BookReveal"), "bookHolder", bookHolder.transform, "shadowReceivers", receivers);
+        }
+
+        /// <summary>
+        /// Runs after the Awakes: the camera sees the board marker where the board holder, however
+        /// its handler's Awake placed it, stands at the world's origin, level and at unit scale, as
+        /// Board's world measures take it (the book lies turned a quarter and is printed larger).
+        /// </summary>
+        private void PlaceBoardMarker()
+        {
+            Transform marker = boardRoot.transform, holder = arHolder.transform;
+            marker.rotation = Quaternion.Inverse(holder.localRotation);
+            marker.localScale = ONE / holder.localScale.x;
+            marker.position -= holder.position;
         }
     }
 }
