@@ -331,6 +331,8 @@ namespace Host
         /// Runs after the Awakes: the camera sees the board marker where the board holder, however
         /// its handler's Awake placed it, stands at the world's origin, level and at unit scale, as
         /// Board's world measures take it (the book lies turned a quarter and is printed larger).
+        /// A settings box attached to the board stands at its offsets from the holder, over the
+        /// edge of this board: its contents stand further out, away from the board.
         /// </summary>
         private void PlaceBoardMarker()
         {
@@ -338,6 +340,8 @@ namespace Host
             marker.rotation = Quaternion.Inverse(holder.localRotation);
             marker.localScale = ONE / holder.localScale.x;
             marker.position -= holder.position;
+            if (SettingsTrackingHandler.Instance is AttachedSettingsTrackingHandler)
+                rotatorObject.transform.localPosition = Quaternion.Inverse(holder.localRotation) * new Vector3(0f, 0f, -0.6f);
         }
     }
 }

@@ -9,8 +9,9 @@ using UnityEngine.Events;
 namespace Host
 {
     /// <summary>
-    /// The settings box beside the board: its marker, the rotator that turns panels to the top,
-    /// the Settings and GameModes panels with their buttons and switches, and the card's presses.
+    /// The settings box beside the board: its marker (none with GAME_SETTINGS_MARKER=attached: the
+    /// box rides the board marker), the rotator that turns panels to the top, the Settings and
+    /// GameModes panels with their buttons and switches, and the card's presses.
     /// </summary>
     public partial class Scene
     {
@@ -26,13 +27,17 @@ namespace Host
 
         private void BuildSettingsBox()
         {
-            SeparatedSettingsTrackingHandler handler;
-            var marker = Marker("settings", "SettingsTarget", out handler).transform;
-            marker.position = new Vector3(1.19f, 0f, 0f);
-
             settingsBox = Root("SettingsBox");
-            settingsBox.transform.position = new Vector3(250f, 250f, 250f);
-            Set(handler, "ARHolder", settingsBox.transform);
+            if (Environment.GetEnvironmentVariable("GAME_SETTINGS_MARKER") == "attached")
+                Add<AttachedSettingsTrackingHandler>(boardRoot, "ARHolder", settingsBox.transform);
+            else
+            {
+                SeparatedSettingsTrackingHandler handler;
+                var marker = Marker("settings", "SettingsTarget", out handler).transform;
+                marker.position = new Vector3(1.19f, 0f, 0f);
+                settingsBox.transform.position = new Vector3(250f, 250f, 250f);
+                Set(handler, "ARHolder", settingsBox.transform);
+            }
 
             rotatorObject = Child(settingsBox, "Rotator");
             var animator = rotatorObject.AddComponent<Animator>();

@@ -33,5 +33,16 @@ namespace Tests
             Assert.Equal(MOVED, HostRun.Boards(output).Last());
             Assert.Contains("ClassicButtonLabel: Classic", HostRun.Shown(output).Last());
         }
+
+        [Fact]
+        public void TheAttachedBoxShowsWithTheBoardAndOnlyItsPanelInViewIsPressed()
+        {
+            string output = Play("GAME_SETTINGS_MARKER", "attached", new[] { "tap HaveMarkerButton", "tap StartButton", "track board on", "wait 4",
+                "show", "track card on" }.Concat(MOVE).Concat(new[] { "press ModesButton", "wait 2", "press UndoButton", "show" }).ToArray());
+            Assert.Contains("UndoButtonLabel: Undo", HostRun.Shown(output).First());
+            Assert.Contains("> press UndoButton\n? UndoButton is not in view\n> show", output);
+            Assert.Equal(MOVED, HostRun.Boards(output).Last());
+            Assert.Contains("ClassicButtonLabel: Classic", HostRun.Shown(output).Last());
+        }
     }
 }
