@@ -88,6 +88,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AfterExitRoomAndBackTheLobbyButtonRejoinsTheLastRoomAndTurnsToTheLobby()
+        {
+            using (var run = new HostRun())
+            {
+                // The button leaves the single-player room and turns the panel while leaving it.
+                string shown = HostRun.Shown(run.Play(ONLINE, Commands(Pair("9999"), "partner join", "wait 1", "press LastRoomButton", "wait 3",
+                    "press LobbyBackButton", "wait 3", "press ConnectButton", "wait 3", "show")))[0];
+                Assert.Contains("PartnerCodeText: JOINED PLAYER #9999", shown);
+            }
+        }
+
+        [Fact]
         public void WithNoPartnerForAMinuteTheWaitEndsAndTheCodeIsCleared()
         {
             using (var run = new HostRun())

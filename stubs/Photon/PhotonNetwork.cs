@@ -426,7 +426,7 @@ public static class PhotonNetwork
 
     internal static void RPC(PhotonView view, string methodName, PhotonTargets target, object[] parameters)
     {
-        if (!inRoom)
+        if (currentRoom == null)
         {
             Debug.LogWarning("PhotonNetwork: RPC " + methodName + " outside a room is not sent");
             return;
