@@ -79,9 +79,9 @@ namespace Host
         private void BuildPrefabs()
         {
             var networkLogic = EngineHost.CreatePrefab("NetworkLogic");
-            networkLogic.AddComponent<PhotonView>();
+            var networkView = networkLogic.AddComponent<PhotonView>();
             networkLogic.AddComponent<NetworkCalls>();
-            networkLogic.AddComponent<NetworkPlayerCardLogic>();
+            networkView.ObservedComponents.Add(networkLogic.AddComponent<NetworkPlayerCardLogic>());
             EngineHost.RegisterPrefab("NetworkLogic", networkLogic);
 
             var phoneSync = EngineHost.CreatePrefab("PhoneSync");

@@ -100,6 +100,19 @@ namespace Tests
         }
 
         [Fact]
+        public void APartnersCardBringsItsAdArmTooUntilThePartnerLeaves()
+        {
+            using (var run = new HostRun())
+            {
+                List<string> shown = HostRun.Shown(run.Play(ONLINE, Commands(START, "partner join", "wait 1", "press ShopButton", "wait 2",
+                    "press MagicWatchAdButton", "wait 3", "show", "wait 9", "partner leave", "wait 1", "press HolographicWatchAdButton", "wait 3", "show")));
+                Assert.Contains("PartnerArmCountdownSeconds", shown[0]);
+                Assert.Contains("PlayerArmCountdownSeconds", shown[1]);
+                Assert.DoesNotContain("PartnerArmCountdownSeconds", shown[1]);
+            }
+        }
+
+        [Fact]
         public void WithNoPartnerForAMinuteTheWaitEndsAndTheCodeIsCleared()
         {
             using (var run = new HostRun())

@@ -30,6 +30,8 @@ public static class PhotonNetwork
     private static int lastViewNumber;
     private static float lastSerializeTime;
     private static readonly List<GameObject> instantiated = new List<GameObject>();
+    // Each Instantiate this client made in its room, to be made again for a partner who joins it.
+    private static readonly List<Func<PhotonPlayer, GameObject>> madeInRoom = new List<Func<PhotonPlayer, GameObject>>();
 
     #region State
     public static ClientState connectionStateDetailed
@@ -361,6 +363,7 @@ public static class PhotonNetwork
                 UnityEngine.Object.Destroy(instance);
         }
         instantiated.Clear();
+        madeInRoom.Clear();
 
         PhotonServer.Exit(currentRoom, localPlayer);
         currentRoom = null;
@@ -387,6 +390,20 @@ public static class PhotonNetwork
             return null;
         }
 
+        GameObject instance = Spawn(prefabName, position, rotation, data, localPlayer);
+        if (instance != null)
+            madeInRoom.Add(owner => Spawn(prefabName, position, rotation, data, owner));
+        return instance;
+    }
+
+    /// <summary>The partner who joined runs the same game, so it instantiates what this client did in the room.</summary>
+    internal static List<GameObject> InstantiateFor(PhotonPlayer partner)
+    {
+        return madeInRoom.ConvertAll(make => make(partner));
+    }
+
+    private static GameObject Spawn(string prefabName, Vector3 position, Quaternion rotation, object[] data, PhotonPlayer owner)
+    {
         GameObject prefab = Resources.Load<GameObject>(prefabName);
         if (prefab == null)
         {
@@ -405,8 +422,8 @@ public static class PhotonNetwork
         int[] ids = new int[prefabViews.Length];
         for (int i = 0; i < prefabViews.Length; i++)
         {
-            ids[i] = localPlayer.ID * 1000 + ++lastViewNumber;
-            prefabViews[i].Assign(ids[i], localPlayer.ID, data);
+            ids[i] = owner.ID * 1000 + ++lastViewNumber;
+            prefabViews[i].Assign(ids[i], owner.ID, data);
         }
 
         GameObject instance;
@@ -559,5 +576,6 @@ public static class PhotonNetwork
         lastViewNumber = 0;
         lastSerializeTime = 0;
         instantiated.Clear();
+        madeInRoom.Clear();
     }
 }

@@ -1,12 +1,12 @@
-// Stand-in for the Photon server that PUN classic connects to: a plain server in this process whose answers arrive on later frames.
+// Stand-in for the Photon server that PUN classic connects to: a plain server in this process whose answers arrive on later frames; a partner's phone sends no data of its own.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// Holds the rooms and their players and answers the client's requests at the start of a later frame. The host makes
-/// a second phone (a partner) enter or leave the current room; the client gets the server's notices only, as nothing
-/// is ever sent in the partner's name.
+/// a second phone (a partner) enter or leave the current room; the client gets the server's notices and the partner's
+/// objects (what this client instantiated there, owned by the partner).
 /// </summary>
 public static class PhotonServer
 {
@@ -14,6 +14,7 @@ public static class PhotonServer
     private static List<Action> pending = new List<Action>();
     // The other phones, in the order they came.
     private static readonly List<PhotonPlayer> partners = new List<PhotonPlayer>();
+    private static readonly Dictionary<PhotonPlayer, List<GameObject>> partnerObjects = new Dictionary<PhotonPlayer, List<GameObject>>();
     private static int lastRoomNumber;
 
     static PhotonServer()
@@ -23,9 +24,9 @@ public static class PhotonServer
 
     #region Host
     /// <summary>
-    /// A second phone enters the room this client is in, on the next frame: the player list grows and
-    /// OnPhotonPlayerConnected comes. False (and nothing happens) when this client is in no room of the server or the
-    /// room is full.
+    /// A second phone enters the room this client is in, on the next frame: the player list grows,
+    /// OnPhotonPlayerConnected comes, then the partner's objects. False (and nothing happens) when this client is in no
+    /// room of the server or the room is full.
     /// </summary>
     public static bool PartnerJoin()
     {
@@ -55,15 +56,18 @@ public static class PhotonServer
 
             target.Enter(partner);
             if (PhotonNetwork.room == target)
+            {
                 PhotonNetwork.Notify("OnPhotonPlayerConnected", partner);
+                partnerObjects[partner] = PhotonNetwork.InstantiateFor(partner);
+            }
         });
         return true;
     }
 
     /// <summary>
     /// The partner who came last leaves its room, on the next frame. When that is this client's room, the player list
-    /// shrinks, OnPhotonPlayerDisconnected comes, and OnMasterClientSwitched when the partner was master client. False
-    /// when there is no partner.
+    /// shrinks, its objects are destroyed, OnPhotonPlayerDisconnected comes, and OnMasterClientSwitched when the partner
+    /// was master client. False when there is no partner.
     /// </summary>
     public static bool PartnerLeave()
     {
@@ -83,6 +87,9 @@ public static class PhotonServer
                     continue;
 
                 bool masterSwitched = Exit(candidate, partner);
+                if (partnerObjects.ContainsKey(partner))
+                    partnerObjects[partner].ForEach(UnityEngine.Object.Destroy);
+                partnerObjects.Remove(partner);
                 if (PhotonNetwork.room == candidate)
                 {
                     PhotonNetwork.Notify("OnPhotonPlayerDisconnected", partner);
@@ -110,6 +117,7 @@ public static class PhotonServer
         rooms.Clear();
         pending = new List<Action>();
         partners.Clear();
+        partnerObjects.Clear();
         lastRoomNumber = 0;
         PhotonNetwork.Reset();
 
