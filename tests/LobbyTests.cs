@@ -56,9 +56,9 @@ namespace Tests
         {
             using (var run = new HostRun())
             {
-                // Offline: leaving the room goes back to Settings; connecting again shows the keypad,
-                // whose digits do nothing without network, and no room was visited yet.
-                string[] first = Screens(run.Play(Commands(START, TO_KEYPAD, "press ConnectButton", "wait 3", "show",
+                // Offline: the lobby is in a single-player room and shows the keypad, whose digits do
+                // nothing without network, and no room was visited yet.
+                string[] first = Screens(run.Play(Commands(START, "press ConnectButton", "wait 3", "show",
                     "press Digit5", "wait 1", "show", "press LastRoomButton", "wait 1", "show")));
                 string code = Code(first[0]);
                 Assert.NotEmpty(code);

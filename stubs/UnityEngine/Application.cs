@@ -59,7 +59,8 @@ namespace UnityEngine
 
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+        // Set by the host with the phone's network: the local area network while the check-ip service runs.
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
 
         public static void OpenURL(string url)
         {
