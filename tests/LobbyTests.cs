@@ -49,9 +49,9 @@ namespace Tests
         {
             using (var run = new HostRun())
             {
-                // Offline: leaving the room goes back to Settings; connecting again shows the keypad,
-                // whose digits do nothing without network, and no room was visited yet.
-                var first = HostRun.Shown(run.Play(Commands(START, TO_KEYPAD, "press ConnectButton", "wait 3", "show",
+                // Offline: the lobby is in a single-player room and shows the keypad, whose digits do
+                // nothing without network, and no room was visited yet.
+                var first = HostRun.Shown(run.Play(Commands(START, "press ConnectButton", "wait 3", "show",
                     "press Digit5", "wait 1", "show", "press LastRoomButton", "wait 1", "show")));
                 string code = Code(first[0]);
                 Assert.NotEmpty(code);
@@ -77,6 +77,31 @@ namespace Tests
                 Assert.Contains("Tooltip: Waiting for a partner", screens[0]);
                 Assert.Contains("Tooltip: Other player connected. Enjoy the game!", screens[1]);
                 Assert.Contains("PartnerCodeText: JOINED PLAYER #9999", screens[1]);
+            }
+        }
+
+        [Fact]
+        public void AfterExitRoomAndBackTheLobbyButtonRejoinsTheLastRoomAndTurnsToTheLobby()
+        {
+            using (var run = new HostRun())
+            {
+                // The button leaves the single-player room and turns the panel while leaving it.
+                string shown = HostRun.Shown(run.Play(ONLINE, Commands(Pair("9999"), "partner join", "wait 1", "press LastRoomButton", "wait 3",
+                    "press LobbyBackButton", "wait 3", "press ConnectButton", "wait 3", "show")))[0];
+                Assert.Contains("PartnerCodeText: JOINED PLAYER #9999", shown);
+            }
+        }
+
+        [Fact]
+        public void APartnersCardBringsItsAdArmTooUntilThePartnerLeaves()
+        {
+            using (var run = new HostRun())
+            {
+                List<string> shown = HostRun.Shown(run.Play(ONLINE, Commands(START, "partner join", "wait 1", "press ShopButton", "wait 2",
+                    "press MagicWatchAdButton", "wait 3", "show", "wait 9", "partner leave", "wait 1", "press HolographicWatchAdButton", "wait 3", "show")));
+                Assert.Contains("PartnerArmCountdownSeconds", shown[0]);
+                Assert.Contains("PlayerArmCountdownSeconds", shown[1]);
+                Assert.DoesNotContain("PartnerArmCountdownSeconds", shown[1]);
             }
         }
 

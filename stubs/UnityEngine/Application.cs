@@ -102,7 +102,8 @@ namespace UnityEngine
         // The phone's language, named by the setting GAME_LANGUAGE; English when it names none.
         public static SystemLanguage systemLanguage => Enum.TryParse(Environment.GetEnvironmentVariable("GAME_LANGUAGE"), out SystemLanguage language) ? language : SystemLanguage.English;
 
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+        // Set by the host with the phone's network: the local area network while the check-ip service runs.
+        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
 
         public static void OpenURL(string url)
         {
