@@ -159,7 +159,8 @@ namespace Host
             pieces.Add(go);
             var mesh = BlankMesh(name, PIECE_SIZE);
             go.AddComponent<MeshCollider>().sharedMesh = mesh;
-            go.AddComponent<Rigidbody>();
+            // ParentRelativeForce is the piece's gravity, along the board's down.
+            go.AddComponent<Rigidbody>().useGravity = false;
             Add<ParentRelativeForce>(go, "force", ParentRelativeForce.DEFAULT_FORCE);
 
             var defaultStrategy = Child(go, "Default");

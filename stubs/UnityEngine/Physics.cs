@@ -1,6 +1,12 @@
-// Stand-in for Unity's physics: colliders are world-space boxes (their axis-aligned bounds); Raycast and OverlapSphere test them; each fixed step sends trigger and collision Enter/Stay/Exit messages by Unity's rules. Nothing is integrated.
+// Stand-in for Unity's physics: each fixed step the NuGet package Jitter2 moves the bodies (colliders as boxes; dynamic Rigidbodies under gravity, forces and contacts, kinematic ones and body-less colliders where the game puts them, triggers left out) and the transforms take their poses; Raycast, OverlapSphere and the trigger and collision Enter/Stay/Exit messages test the colliders' axis-aligned bounds by Unity's rules.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+
+using Jitter2;
+using Jitter2.Collision.Shapes;
+using Jitter2.Dynamics;
+using Jitter2.LinearMath;
 
 namespace UnityEngine
 {
@@ -21,8 +27,8 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        private bool m_Enabled = true;
-        private bool m_IsTrigger;
+        [SerializeField] private bool m_Enabled = true;
+        [SerializeField] private bool m_IsTrigger;
 
         public bool enabled
         {
@@ -84,8 +90,8 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        private Vector3 m_Center = Vector3.zero;
-        private Vector3 m_Size = Vector3.one;
+        [SerializeField] private Vector3 m_Center = Vector3.zero;
+        [SerializeField] private Vector3 m_Size = Vector3.one;
 
         public Vector3 center
         {
@@ -107,8 +113,8 @@ namespace UnityEngine
 
     public class MeshCollider : Collider
     {
-        private Mesh m_SharedMesh;
-        private bool m_InflateMesh;
+        [SerializeField] private Mesh m_SharedMesh;
+        [SerializeField] private bool m_InflateMesh;
 
         public bool inflateMesh
         {
@@ -138,12 +144,15 @@ namespace UnityEngine
     {
         private Vector3 m_Velocity;
         private Vector3 m_AngularVelocity;
-        private bool m_IsKinematic;
-        private bool m_UseGravity = true;
+        [SerializeField] private bool m_IsKinematic;
+        [SerializeField] private bool m_UseGravity = true;
         private bool m_DetectCollisions = true;
-        private float m_Mass = 1f;
-        private float m_Drag;
-        private float m_AngularDrag = 0.05f;
+        [SerializeField] internal float m_Mass = 1f;
+        // What AddForce and AddTorque gave since the last step, as impulses.
+        internal Vector3 m_Impulse;
+        internal Vector3 m_AngularImpulse;
+        [SerializeField] private float m_Drag;
+        [SerializeField] private float m_AngularDrag = 0.05f;
 
         public Vector3 velocity
         {
@@ -196,7 +205,7 @@ namespace UnityEngine
         {
             if (!m_IsKinematic)
             {
-                m_Velocity += Change(force, mode);
+                m_Impulse += Change(force, mode) * m_Mass;
             }
         }
 
@@ -204,7 +213,7 @@ namespace UnityEngine
         {
             if (!m_IsKinematic)
             {
-                m_AngularVelocity += Change(torque, mode);
+                m_AngularImpulse += Change(torque, mode) * m_Mass;
             }
         }
 
@@ -258,6 +267,23 @@ namespace UnityEngine
             public bool seen;
         }
 
+        // A body of the package for a Rigidbody or a body-less collider, with the pose its transform had after the last step.
+        private sealed class Body
+        {
+            public RigidBody j;
+            public string shape;
+            public Vector3 offset;
+            public Vector3 position;
+            public Quaternion rotation;
+            public Vector3 velocity;
+            public Vector3 angularVelocity;
+        }
+
+        // The package's contact tolerances suit bodies of about a metre, ten times the pieces: lengths go to it in decimetres.
+        private const float SCALE = 10f;
+
+        private static readonly World s_World = new World { Gravity = new JVector(0f, -9.81f * SCALE, 0f) };
+        private static readonly Dictionary<Component, Body> s_Bodies = new Dictionary<Component, Body>();
         private static readonly Dictionary<long, Contact> s_Contacts = new Dictionary<long, Contact>();
         private static readonly List<Contact> s_ContactOrder = new List<Contact>();
 
@@ -373,8 +399,152 @@ namespace UnityEngine
             return ((long)a.GetInstanceID() << 32) | (uint)b.GetInstanceID();
         }
 
+        private static JVector J(Vector3 v, float scale = SCALE) => new JVector(v.x * scale, v.y * scale, v.z * scale);
+
+        private static Vector3 U(JVector v, float scale = SCALE) => new Vector3(v.X / scale, v.Y / scale, v.Z / scale);
+
+        private static JQuaternion J(Quaternion q) => new JQuaternion(q.x, q.y, q.z, q.w);
+
+        // The collider's box in the world's units.
+        private static Vector3 Size(Collider c)
+        {
+            Vector3 size = Vector3.Scale(c.LocalBox().max - c.LocalBox().min, c.transform.lossyScale);
+            return new Vector3(Math.Abs(size.x), Math.Abs(size.y), Math.Abs(size.z));
+        }
+
+        // The boxes of the owner's solid colliders as the package's shapes, around their centre of mass.
+        private static Body Create(Transform t, List<Collider> colliders, string shape)
+        {
+            Quaternion inverse = Quaternion.Inverse(t.rotation);
+            Vector3[] centers = colliders.Select(c => c.transform.TransformPoint((c.LocalBox().min + c.LocalBox().max) * 0.5f)).ToArray();
+            Vector3[] sizes = colliders.Select(Size).ToArray();
+            float[] volumes = sizes.Select(v => v.x * v.y * v.z).ToArray();
+            Vector3 com = Vector3.zero;
+            for (int i = 0; i < centers.Length; i++)
+            {
+                com += centers[i] * (volumes[i] / volumes.Sum());
+            }
+            Body body = new Body { j = s_World.CreateRigidBody(), shape = shape, offset = inverse * (com - t.position) };
+            for (int i = 0; i < centers.Length; i++)
+            {
+                JMatrix turn = JMatrix.CreateFromQuaternion(J(inverse * colliders[i].transform.rotation));
+                body.j.AddShape(new TransformedShape(new BoxShape(J(sizes[i])), J(inverse * (centers[i] - com)), turn), MassInertiaUpdateMode.Preserve);
+            }
+            Rigidbody rb = t.GetComponent<Rigidbody>();
+            body.j.SetMassInertia(rb != null ? rb.m_Mass : 1f);
+            // Pieces keep the package's smooth default and the ground grips (pairs take the larger): a push high on a piece tips it.
+            body.j.Friction = rb != null ? body.j.Friction : 1f;
+            // A thrown piece would otherwise sink a frame's fall into the board before its contact is found.
+            body.j.EnableCcd = true;
+            body.j.Position = J(com);
+            body.j.Orientation = J(t.rotation);
+            body.position = t.position;
+            body.rotation = t.rotation;
+            return body;
+        }
+
+        // One step of the package: bodies follow the colliders, dynamic ones are stepped and their transforms take the poses.
+        private static void Move()
+        {
+            float dt = EngineHost.FrameTime;
+            Dictionary<Component, List<Collider>> owners = new Dictionary<Component, List<Collider>>();
+            foreach (Collider c in EngineCore.s_Colliders)
+            {
+                Rigidbody rb = c.attachedRigidbody;
+                if (c.IsLive && !c.isTrigger && (rb == null || rb.detectCollisions))
+                {
+                    Component owner = rb != null ? (Component)rb : c;
+                    if (!owners.TryGetValue(owner, out List<Collider> list))
+                    {
+                        owners[owner] = list = new List<Collider>();
+                    }
+                    list.Add(c);
+                }
+            }
+            foreach (KeyValuePair<Component, List<Collider>> pair in owners)
+            {
+                Transform t = pair.Key.transform;
+                string shape = string.Join(";", pair.Value.Select(c => c.GetInstanceID() + ":" + Size(c).x + "," + Size(c).y + "," + Size(c).z));
+                if (s_Bodies.TryGetValue(pair.Key, out Body body) && body.shape != shape)
+                {
+                    s_World.Remove(body.j);
+                    body = null;
+                }
+                if (body == null)
+                {
+                    s_Bodies[pair.Key] = body = Create(t, pair.Value, shape);
+                }
+                RigidBody j = body.j;
+                Rigidbody rb = pair.Key as Rigidbody;
+                Vector3 target = t.position + t.rotation * body.offset;
+                if (rb != null && !rb.isKinematic)
+                {
+                    bool was = j.MotionType == MotionType.Dynamic;
+                    j.MotionType = MotionType.Dynamic;
+                    if (t.position != body.position || t.rotation != body.rotation)
+                    {
+                        j.Position = J(target);
+                        j.Orientation = J(t.rotation);
+                    }
+                    if (!was || rb.velocity != body.velocity)
+                    {
+                        j.Velocity = J(rb.velocity);
+                    }
+                    if (!was || rb.angularVelocity != body.angularVelocity)
+                    {
+                        j.AngularVelocity = J(rb.angularVelocity, 1f);
+                    }
+                    j.AffectedByGravity = rb.useGravity;
+                    j.Damping = (Math.Min(1f, rb.drag * dt), Math.Min(1f, rb.angularDrag * dt));
+                    j.ApplyImpulse(J(rb.m_Impulse), true);
+                    JMatrix turn = JMatrix.CreateFromQuaternion(j.Orientation);
+                    JSymmetricMatrix inertia = j.InverseInertia;
+                    JVector spin = j.AngularVelocity + JVector.Transform(JVector.Transform(JVector.TransposedTransform(J(rb.m_AngularImpulse, SCALE * SCALE), turn), inertia), turn);
+                    // Unity's default maxAngularVelocity.
+                    j.AngularVelocity = spin * Math.Min(1f, 7f / Math.Max(spin.Length(), 1e-6f));
+                    rb.m_Impulse = rb.m_AngularImpulse = Vector3.zero;
+                }
+                else
+                {
+                    // Kinematic: it moves to where the game put it at the speed that takes, pushing what is in the way.
+                    j.MotionType = MotionType.Kinematic;
+                    if (t.rotation != body.rotation)
+                    {
+                        j.Orientation = J(t.rotation);
+                    }
+                    j.Velocity = J((target - U(j.Position)) / dt);
+                    j.AngularVelocity = JVector.Zero;
+                }
+            }
+            foreach (KeyValuePair<Component, Body> pair in s_Bodies.ToArray())
+            {
+                if (!owners.ContainsKey(pair.Key))
+                {
+                    s_World.Remove(pair.Value.j);
+                    s_Bodies.Remove(pair.Key);
+                }
+            }
+            s_World.Step(dt, false);
+            foreach (KeyValuePair<Component, Body> pair in s_Bodies)
+            {
+                Transform t = pair.Key.transform;
+                RigidBody j = pair.Value.j;
+                if (j.MotionType == MotionType.Dynamic && pair.Key is Rigidbody rb)
+                {
+                    JQuaternion q = j.Orientation;
+                    t.rotation = new Quaternion(q.X, q.Y, q.Z, q.W);
+                    t.position = U(j.Position) - t.rotation * pair.Value.offset;
+                    rb.velocity = pair.Value.velocity = U(j.Velocity);
+                    rb.angularVelocity = pair.Value.angularVelocity = U(j.AngularVelocity, 1f);
+                }
+                pair.Value.position = t.position;
+                pair.Value.rotation = t.rotation;
+            }
+        }
+
         internal static void Simulate()
         {
+            Move();
             List<Collider> live = new List<Collider>();
             foreach (Collider c in EngineCore.s_Colliders)
             {
@@ -510,6 +680,8 @@ namespace UnityEngine
 
         internal static void Clear()
         {
+            s_World.Clear();
+            s_Bodies.Clear();
             s_Contacts.Clear();
             s_ContactOrder.Clear();
         }
