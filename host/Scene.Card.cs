@@ -14,6 +14,13 @@ namespace Host
     {
         private PlayerCard localCard;
 
+        /// <summary>
+        /// The grabber and, further out, the joint sit to one side of the card; HandSwitcher mirrors
+        /// the side for the hand that holds it, so a carried piece hangs on that hand's side.
+        /// </summary>
+        private static readonly Vector3 GRABBER_SIDE = new Vector3(0.02f, 0f, 0f);
+        private static readonly Vector3 JOINT_SIDE = new Vector3(0.06f, 0f, 0f);
+
         private void BuildCard()
         {
             ManipulatorTrackingHandler handler;
@@ -33,7 +40,7 @@ namespace Host
             Art(model, new Vector3(0.09f, 0.002f, 0.055f));
 
             // The magnet hangs at the card's tip; its trigger is what touches pieces and buttons.
-            var grabber = Child(card, "Grabber");
+            var grabber = Child(card, "Grabber", GRABBER_SIDE);
             var defaultGrabber = Child(grabber, "DefaultGrabber");
             var magnet = Child(defaultGrabber, "Magnet");
             Art(magnet, new Vector3(0.02f, 0.02f, 0.02f));
@@ -66,7 +73,7 @@ namespace Host
             magicGrabber.SetActive(false);
             var strategies = Add<GrabberStrategies>(grabber, "defaultGrabber", defaultStrategy, "magicGrabber", magicStrategy);
 
-            var jointHolder = Child(card, "JointHolder");
+            var jointHolder = Child(card, "JointHolder", JOINT_SIDE);
             var joint = Child(jointHolder, "Joint");
             var pieceHolder = Child(joint, "PieceHolder");
             var beatenHolder = Child(joint, "BeatenPieceHolder", new Vector3(0.05f, 0f, 0f));
@@ -78,7 +85,7 @@ namespace Host
             Collider grabberCollider = null;
             if (isLocal)
             {
-                var colliderObject = Child(card, "GrabberCollider");
+                var colliderObject = Child(card, "GrabberCollider", GRABBER_SIDE);
                 colliderObject.transform.localScale = ONE * 0.04f;
                 colliderObject.tag = "playerCard";
                 grabberCollider = Box(colliderObject, ONE, true);
