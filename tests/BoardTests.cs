@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -109,6 +110,34 @@ namespace Tests
                 Assert.DoesNotContain("Camera: focus", output.Substring(0, output.IndexOf("> tap")));
                 Assert.Contains("Camera: focus mode FOCUS_MODE_TRIGGERAUTO", output.Substring(output.IndexOf("> tap")));
             }
+        }
+
+        [Fact]
+        public void AThrownKnightLandsOnTheBoard()
+        {
+            string output = Play("track card on", "card g1 0.3", "card g1 0.1", "wait 1", "card g1 0.3", "card f3 0.3", "wait 1",
+                "shake", "wait 2", "show");
+            string board = HostRun.Boards(output).Last();
+            Assert.EndsWith("/RNBQKB.R", board);
+            Assert.Equal(2, board.Count(c => c == 'N'));
+        }
+
+        [Fact]
+        public void APawnPushedOverSlowlyIsTakenWhenItTips()
+        {
+            // Slower than a ram (0.015 a frame), high enough that the carried pawn meets the top of d7's.
+            var push = Enumerable.Range(1, 24).Select(i => "card -0.0915 0.19 " + (0.0915 + i * 0.015).ToString(CultureInfo.InvariantCulture));
+            string output = Play(new[] { "track card on", "card d2 0.3", "card d2 0.1", "wait 1", "card d2 0.3", "card d5 0.19", "wait 1" }
+                .Concat(push).Concat(new[] { "wait 1", "show" }).ToArray());
+            Assert.Equal("rnbqkbnr/ppp.pppp/......../......../......../......../PPP.PPPP/RNBQKBNR", HostRun.Boards(output).Last());
+        }
+
+        [Fact]
+        public void APieceLetGoWhenTheCardIsLostFallsOntoItsSquare()
+        {
+            string output = Play("track card on", "card b2 0.3", "card b2 0.1", "wait 1", "card b2 0.3", "card b3 0.3",
+                "track card off", "wait 5", "show");
+            Assert.Equal("rnbqkbnr/pppppppp/......../......../......../.P....../P.PPPPPP/RNBQKBNR", HostRun.Boards(output).Last());
         }
     }
 }
