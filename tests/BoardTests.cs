@@ -67,15 +67,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ShakingTheCardThrowsThePiece()
-        {
-            string output = Play("track card on", "card g1 0.3", "card g1 0.1", "wait 1", "card g1 0.3", "wait 1", "show", "shake", "wait 1");
-            string beforeShake = output.Substring(0, output.IndexOf("> shake"));
-            Assert.DoesNotContain("Saving session", beforeShake);
-            Assert.Contains("Saving session", output.Substring(output.IndexOf("> shake")));
-        }
-
-        [Fact]
         public void TheGameFollowsTheNetworkAndThePhonesPauses()
         {
             using (var run = new HostRun())
@@ -105,10 +96,12 @@ namespace Tests
         }
 
         [Fact]
-        public void AThrownKnightLandsOnTheBoard()
+        public void ShakingTheCardThrowsTheKnightThatLandsOnTheBoard()
         {
             string output = Play("track card on", "card g1 0.3", "card g1 0.1", "wait 1", "card g1 0.3", "card f3 0.3", "wait 1",
                 "shake", "wait 2", "show");
+            Assert.DoesNotContain("Saving session", output.Substring(0, output.IndexOf("> shake")));
+            Assert.Contains("Saving session", output.Substring(output.IndexOf("> shake")));
             string board = HostRun.Boards(output).Last();
             Assert.EndsWith("/RNBQKB.R", board);
             Assert.Equal(2, board.Count(c => c == 'N'));
