@@ -419,10 +419,11 @@ namespace UnityEngine
             Vector3[] centers = colliders.Select(c => c.transform.TransformPoint((c.LocalBox().min + c.LocalBox().max) * 0.5f)).ToArray();
             Vector3[] sizes = colliders.Select(Size).ToArray();
             float[] volumes = sizes.Select(v => v.x * v.y * v.z).ToArray();
+            float volume = volumes.Sum();
             Vector3 com = Vector3.zero;
             for (int i = 0; i < centers.Length; i++)
             {
-                com += centers[i] * (volumes[i] / volumes.Sum());
+                com += centers[i] * (volumes[i] / volume);
             }
             Body body = new Body { j = s_World.CreateRigidBody(), shape = shape, offset = inverse * (com - t.position) };
             for (int i = 0; i < centers.Length; i++)
@@ -464,7 +465,11 @@ namespace UnityEngine
             foreach (KeyValuePair<Component, List<Collider>> pair in owners)
             {
                 Transform t = pair.Key.transform;
-                string shape = string.Join(";", pair.Value.Select(c => c.GetInstanceID() + ":" + Size(c).x + "," + Size(c).y + "," + Size(c).z));
+                string shape = string.Join(";", pair.Value.Select(c =>
+                {
+                    Vector3 size = Size(c);
+                    return c.GetInstanceID() + ":" + size.x + "," + size.y + "," + size.z;
+                }));
                 if (s_Bodies.TryGetValue(pair.Key, out Body body) && body.shape != shape)
                 {
                     s_World.Remove(body.j);
