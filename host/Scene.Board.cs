@@ -210,6 +210,7 @@ namespace Host
             {
                 var chunk = Child(fractured, "Chunk" + i, new Vector3(0f, i, 0f));
                 Art(chunk, PIECE_SIZE / 3f);
+                Box(chunk, PIECE_SIZE / 3f, false, new Vector3(0f, PIECE_SIZE.y / 6f, 0f));
                 var rigidbody = chunk.AddComponent<Rigidbody>();
                 rigidbody.isKinematic = true;
                 rigidbody.useGravity = false;

@@ -186,15 +186,15 @@ namespace Host
         #region Commands
 
         /// <summary>
-        /// The card comes down onto the button from high enough to pass over every switch, presses
-        /// it and goes back up.
+        /// The card comes down, with the part that touches (see ContactOffset) over the button,
+        /// from high enough to pass over every switch, presses it and goes back up.
         /// </summary>
         public void Press(string name)
         {
-            var target = Control(name);
-            Vector3 top = target.transform.position + Vector3.up * 0.2f;
+            Vector3 place = Control(name).transform.position - ContactOffset();
+            Vector3 top = place + Vector3.up * 0.2f;
             MoveCard(top);
-            MoveCard(target.transform.position + Vector3.up * 0.005f);
+            MoveCard(place + Vector3.up * 0.005f);
             EngineHost.Run(0.2f);
             MoveCard(top);
         }
@@ -207,21 +207,37 @@ namespace Host
         public void Flip(string name, bool on)
         {
             var target = Control(name).transform;
-            Vector3 top = target.position + target.up * 0.2f;
+            Vector3 place = target.position - ContactOffset();
+            Vector3 top = place + target.up * 0.2f;
             if (on)
             {
-                Vector3 front = target.position - target.forward * 0.6f;
+                Vector3 front = place - target.forward * 0.6f;
                 MoveCard(front + target.up * 0.2f);
                 MoveCard(front - target.up * 0.08f);
-                MoveCard(target.position - target.up * 0.08f);
-                MoveCard(target.position + target.up * 0.07f);
+                MoveCard(place - target.up * 0.08f);
+                MoveCard(place + target.up * 0.07f);
             }
             else
             {
                 MoveCard(top);
-                MoveCard(target.position + target.up * 0.02f);
+                MoveCard(place + target.up * 0.02f);
             }
             MoveCard(top);
+        }
+
+        /// <summary>
+        /// Where, from the card, the part that meets a control first is brought down: the held
+        /// piece when the card holds one, otherwise the grabber's collider, on the side HandSwitcher
+        /// has put it for the hand that holds the card. Its underside goes as deep as the grabber's
+        /// own would.
+        /// </summary>
+        private Vector3 ContactOffset()
+        {
+            Bounds grabber = localCard.Components.GrabberCollider.bounds;
+            ChessPiece held = localCard.Components.ChessJoint.CurrentPiece;
+            Bounds contact = held != null ? held.GetComponent<Collider>().bounds : grabber;
+            Vector3 center = (contact.min + contact.max) / 2f - localCard.transform.position;
+            return new Vector3(center.x, contact.min.y - grabber.min.y, center.z);
         }
 
         private GameObject Control(string name)

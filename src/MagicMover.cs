@@ -499,7 +499,7 @@ public class MagicMover : MonoBehaviour
 
     private void FillChunksTransformData()
     {
-        fracturedBodyChunks = fracturedBody.GetComponentsInChildren<Rigidbody>();
+        fracturedBodyChunks = fracturedBody.GetComponentsInChildren<Rigidbody>(true);
         chunksOriginalPosition = new Vector3[fracturedBodyChunks.Length];
         chunksOriginalRotation = new Quaternion[fracturedBodyChunks.Length];
 

@@ -38,8 +38,11 @@ namespace Tests
         public void TheAttachedBoxShowsWithTheBoardAndOnlyItsPanelInViewIsPressed()
         {
             string output = Play("GAME_SETTINGS_MARKER", "attached", new[] { "tap HaveMarkerButton", "tap StartButton", "track board on", "wait 4",
-                "show", "track card on" }.Concat(MOVE).Concat(new[] { "press ModesButton", "wait 2", "press UndoButton", "show" }).ToArray());
+                "show", "track card on" }.Concat(MOVE).Concat(new[] { "press RedoButton", "wait 1", "press ModesButton", "wait 2", "press UndoButton", "show" }).ToArray());
             Assert.Contains("UndoButtonLabel: Undo", HostRun.Shown(output).First());
+            // Redo sits beside Undo: the card's grabber, off to one side, is brought onto Redo itself.
+            Assert.Contains("Input:</color> RedoButton pressed", output);
+            Assert.DoesNotContain("UndoButton pressed", output);
             Assert.Contains("> press UndoButton\n? UndoButton is not in view\n> show", output);
             Assert.Equal(MOVED, HostRun.Boards(output).Last());
             Assert.Contains("ClassicButtonLabel: Classic", HostRun.Shown(output).Last());
