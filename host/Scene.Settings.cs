@@ -235,7 +235,7 @@ namespace Host
         {
             Bounds grabber = localCard.Components.GrabberCollider.bounds;
             ChessPiece held = localCard.Components.ChessJoint.CurrentPiece;
-            Bounds contact = held != null ? held.GetComponent<Collider>().bounds : grabber;
+            Bounds contact = held != null ? held.Collider.bounds : grabber;
             Vector3 center = (contact.min + contact.max) / 2f - localCard.transform.position;
             return new Vector3(center.x, contact.min.y - grabber.min.y, center.z);
         }

@@ -18,8 +18,9 @@ namespace Host
             var panel = Panel<ShopPanel>("ShopPanel", PanelType.Shop);
             var go = panel.gameObject;
             shopPanel = go;
-            var firstSide = Child(Root("ShopPages"), "FirstShopSide");
-            var secondSide = Child(Root("ShopPages"), "SecondShopSide");
+            var pages = Root("ShopPages");
+            var firstSide = Child(pages, "FirstShopSide");
+            var secondSide = Child(pages, "SecondShopSide");
             ShopItem(firstSide, Skin.Default, true, 0);
             ShopItem(firstSide, Skin.Magic, false, 1);
             ShopItem(firstSide, Skin.Holographic, false, 2);

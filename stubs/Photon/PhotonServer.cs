@@ -87,9 +87,8 @@ public static class PhotonServer
                     continue;
 
                 bool masterSwitched = Exit(candidate, partner);
-                if (partnerObjects.ContainsKey(partner))
-                    partnerObjects[partner].ForEach(UnityEngine.Object.Destroy);
-                partnerObjects.Remove(partner);
+                if (partnerObjects.Remove(partner, out List<GameObject> objects))
+                    objects.ForEach(UnityEngine.Object.Destroy);
                 if (PhotonNetwork.room == candidate)
                 {
                     PhotonNetwork.Notify("OnPhotonPlayerDisconnected", partner);
