@@ -3,7 +3,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using Helpers.Serializable;
 using UnityEngine;
 
 public class NetworkCalls : GlobalCalls
@@ -54,6 +56,17 @@ public class NetworkCalls : GlobalCalls
     public PhotonView photonView { get; private set; }
     private static bool serverResponded;
 
+    // The types that the session, history, mode and shop data sent in RPCs are made of; the
+    // formatter builds no other type from received bytes.
+    private static readonly Type[] networkTypes =
+    {
+        typeof(SessionData), typeof(Skin), typeof(GameModeType), typeof(PanelType), typeof(ToggleData), typeof(List<ToggleData>),
+        typeof(ChessPieceData), typeof(List<ChessPieceData>), typeof(SVector3), typeof(SQuaternion), typeof(HistoryData), typeof(HistoryState),
+        typeof(ClockData), typeof(ClockController.ClockType), typeof(ClockController.ClockSettings), typeof(ClockController.ClockDelayType),
+        typeof(ClockController.ClockState), typeof(ShopItemNetworkModel), typeof(List<ShopItemNetworkModel>), typeof(ItemState),
+        typeof(TimerElement), typeof(TimerType)
+    };
+
     protected override void Awake()
     {
         photonView = GetComponent<PhotonView>();
@@ -98,7 +111,7 @@ public class NetworkCalls : GlobalCalls
     {
         if (array != null)
         {
-            BinaryFormatter binaryFormatter = new BinaryFormatter();
+            BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new NetworkTypesBinder() };
 
             using (MemoryStream memoryStream = new MemoryStream(array))
             {
@@ -107,6 +120,21 @@ public class NetworkCalls : GlobalCalls
         }
 
         return null;
+    }
+
+    private sealed class NetworkTypesBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Array.Find(networkTypes, networkType => networkType.FullName == typeName);
+
+            if (type == null)
+            {
+                throw new SerializationException("Type " + typeName + " is not sent over the network");
+            }
+
+            return type;
+        }
     }
 
     public override void CallStartNewHighlighting(GameObject piece, BoardPoint currentPoint, BoardPoint[] availableMoves)
