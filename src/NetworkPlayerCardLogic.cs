@@ -227,6 +227,13 @@ public class NetworkPlayerCardLogic : PlayerCardLogic
     [PunRPC]
     public void RPC_UpdateState()
     {
+        // Only the owner answers: another phone's copy, a spectator's included, would send its own
+        // visibility and hand for this card.
+        if (!card.IsLocal)
+        {
+            return;
+        }
+
         // These re-broadcast to All, the requester included.
         CallChangeState(ManipulatorTrackingHandler.Instance.IsVisible);
         CallSetHand(card.Components.HandSwitch.IsLeft);
