@@ -103,11 +103,11 @@ public class NetworkPlayerCardLogic : PlayerCardLogic
                 syncTime += Time.deltaTime;
                 // Small gaps are closed within about one send interval: syncTime grows from 0
                 // after each packet, so syncTime / syncDelay reaches 1 when the next packet is
-                // due.
+                // due; the rotation's step is that share of 180 degrees, as in the jump above.
                 card.transform.position = Vector3.MoveTowards(card.transform.position, networkPosition, syncTime / syncDelay);
                 Quaternion rot = Quaternion.identity;
                 rot.eulerAngles = networkRotation;
-                card.transform.rotation = Quaternion.RotateTowards(card.transform.rotation, rot, syncTime / syncDelay);
+                card.transform.rotation = Quaternion.RotateTowards(card.transform.rotation, rot, syncTime / syncDelay * 180f);
             }
         }
     }
