@@ -167,6 +167,7 @@ public class PlayerCard : Photon.MonoBehaviour
     {
         BoardRevealer.RevealBegan -= OnBoardRevealBegan;
         BoardRevealer.RevealEndedDelayed -= OnBoardRevealEndedDelayed;
+        NetworkController.SpectatorJoinedToRoom -= OnSpectatorJoinedToRoom;
     }
 
     private void OnBoardRevealBegan()
