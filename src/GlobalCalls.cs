@@ -22,14 +22,15 @@ public class GlobalCalls : MonoBehaviour
 
     protected virtual void Awake()
     {
-        // Instance is set before the check, so a remote card's Awake also overwrites it before
-        // destroying this component.
-        Instance = this;
-
-        // Only the local card keeps this component.
+        // Only the local card keeps this component and becomes the instance; a remote card's,
+        // whenever it wakes, leaves the instance as it is.
         if (!GetComponent<PlayerCard>().IsLocal)
         {
             Destroy(this);
+        }
+        else
+        {
+            Instance = this;
         }
     }
 
