@@ -44,6 +44,8 @@ public class CardNetworkSync : MonoBehaviour
 
     private void OnDestroy()
     {
+        PlayerCard.PieceDetached -= OnPieceDetached;
+        PlayerCard.BeatenPieceDetached -= OnPieceDetached;
         ManipulatorTrackingHandler.VisibilityChanged -= OnPlayerCardVisibilityChanged;
         ChessboardTrackingHandler.VisibilityChanged -= OnRemoteVisibilityChanged;
     }
