@@ -281,6 +281,7 @@ public class NetworkController : PunBehaviour
         }
         else if (!pause && disconnectedOnPause)
         {
+            disconnectedOnPause = false;
             this.SafeStopCoroutine(ref disconnectCoroutine);
             disconnectCoroutine = StartCoroutine(WaitForDisconnectAndConnect());
         }
