@@ -403,7 +403,7 @@ public class LobbyController : MonoBehaviour
         disconnectCoroutine = null;
 
         // Only a two-player online room left with one player switches back to waiting.
-        if (NetworkController.LocalNetworkConnection || PhotonNetwork.room.PlayerCount != 1 || PhotonNetwork.room.MaxPlayers <= 1)
+        if (NetworkController.LocalNetworkConnection || PhotonNetwork.room == null || PhotonNetwork.room.PlayerCount != 1 || PhotonNetwork.room.MaxPlayers <= 1)
             return;
 
         State = LobbyState.WaitingForPartner;
