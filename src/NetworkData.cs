@@ -28,7 +28,7 @@ public static class NetworkData
     private static string GetAndroidBSSID()
     {
         // The WifiManager is fetched once from the current activity and cached for both getters;
-        // the using blocks dispose only the helper Java references.
+        // the using blocks dispose every Java reference but that one, the connection info included.
         if(wifiManager == null)
         {
             using (var unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
@@ -38,7 +38,11 @@ public static class NetworkData
             }
         }
 
-        string line = wifiManager.Call<AndroidJavaObject>("getConnectionInfo").Call<string>("getBSSID");
+        string line;
+        using (var connectionInfo = wifiManager.Call<AndroidJavaObject>("getConnectionInfo"))
+        {
+            line = connectionInfo.Call<string>("getBSSID");
+        }
         // The fixed placeholder "02:00:00:00:00:00" and null are both reported as null; otherwise
         // colons are removed.
         return line == "02:00:00:00:00:00" || line == null ? null : line.Replace(":", string.Empty);
@@ -54,7 +58,11 @@ public static class NetworkData
             }
         }
 
-        string line = wifiManager.Call<AndroidJavaObject>("getConnectionInfo").Call<string>("getSSID");
+        string line;
+        using (var connectionInfo = wifiManager.Call<AndroidJavaObject>("getConnectionInfo"))
+        {
+            line = connectionInfo.Call<string>("getSSID");
+        }
         // The placeholder "<unknown ssid>" becomes null; any other value, quotes included, is
         // returned as Android gives it.
         return line == "<unknown ssid>" ? null : line;
