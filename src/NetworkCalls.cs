@@ -360,7 +360,7 @@ public class NetworkCalls : GlobalCalls
         }
         else
         {
-            photonView.RPC(RPC_SETSKIN, PhotonTargets.All, skin, true);
+            photonView.RPC(RPC_SETSKIN, PhotonTargets.MasterClient, skin, true);
         }
     }
 
@@ -372,7 +372,7 @@ public class NetworkCalls : GlobalCalls
         }
         else
         {
-            photonView.RPC(RPC_SETSKIN, PhotonTargets.All, skin, false);
+            photonView.RPC(RPC_SETSKIN, PhotonTargets.MasterClient, skin, false);
         }
     }
 
