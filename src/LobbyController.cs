@@ -39,7 +39,6 @@ public class LobbyController : MonoBehaviour
 
         LobbyPanel.Digits.DigitPressed += OnDigitPressed;
 
-        ClearPartnerCode();
         CheckCodes();
     }
 
