@@ -39,6 +39,7 @@ public class LobbyController : MonoBehaviour
 
         LobbyPanel.Digits.DigitPressed += OnDigitPressed;
 
+        ClearPartnerCode();
         CheckCodes();
     }
 
