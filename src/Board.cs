@@ -187,7 +187,7 @@ public static class Board
                 }
             }
 
-            point = piece.CurrentPoint + directions[dir] * Mathf.CeilToInt(i / 8f);
+            point = piece.CurrentPoint + directions[dir] * Mathf.CeilToInt((i + 1) / 8f);
             // Off-board candidates count only when the piece itself started off the board, so a
             // piece on the board is never pushed off it.
             distancesToProjectedPoint[dir] = point.IsEmpty && (point.IsReal || !piece.CurrentPoint.IsReal)

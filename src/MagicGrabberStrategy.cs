@@ -35,7 +35,8 @@ public class MagicGrabberStrategy:GrabberStrategy
         StopAllCoroutines();
 
         // On re-enable, a selection that is no longer valid is dropped locally if the piece
-        // already detached, otherwise cancelled over the network by the local side.
+        // already detached, otherwise cancelled over the network by the local side; a valid one
+        // is polled again by the local side.
         if (currentPiece != null && ShouldBeCanceled())
         {
             if (!currentPiece.IsAttachedToCard)
@@ -52,6 +53,10 @@ public class MagicGrabberStrategy:GrabberStrategy
                 CancelTaking();
             }
         }        
+        else if (currentPiece != null && card.IsLocal)
+        {
+            StartCoroutine(CheckCurrentState());
+        }
     }
 
     public override void Enable()

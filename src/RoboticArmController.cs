@@ -189,11 +189,11 @@ public class RoboticArmController : MonoBehaviour
                 screenToCameraCoroutine = StartCoroutine(ScreenToCamera(0f));
                 ScreenToCameraMovement screenMovement = screenObject.GetComponent<ScreenToCameraMovement>();
                 // Passing false keeps this replay from triggering another advert.
-                screenMovement.StartScreenToCameraMovement(isPlayer ? camera : cameraTarget, false, 1.6f - timeLeft);
+                screenMovement.StartScreenToCameraMovement(isPlayer ? camera : cameraTarget, false, 0.8f + timeLeft);
 
                 spawnPartsCoroutine = StartCoroutine(SpawnParts());
 
-                yield return new WaitForSeconds(1.6f - timeLeft);
+                yield return new WaitForSeconds(0.8f + timeLeft);
 
                 this.SafeStopCoroutine(screenToCameraCoroutine);
                 screenMovement.StopScreenToCameraMovement();
@@ -528,7 +528,7 @@ public class RoboticArmController : MonoBehaviour
             }
 
             Vector3 firstPosition = parts[0].transform.localPosition;
-            Quaternion starterRotation = parts[startParts.Count].transform.localRotation;
+            Quaternion starterRotation = parts.Count > startParts.Count ? parts[startParts.Count].transform.localRotation : Quaternion.identity;
             
             // k is the lerp factor of the innermost segment's slide to spawnPoint; it starts one
             // step in and resets for each segment removed.

@@ -98,7 +98,7 @@ namespace Tests
             using (var run = new HostRun())
             {
                 List<string> shown = HostRun.Shown(run.Play(ONLINE, Commands(START, "partner join", "wait 1", "press ShopButton", "wait 2",
-                    "press MagicWatchAdButton", "wait 3", "show", "wait 9", "partner leave", "wait 1", "press HolographicWatchAdButton", "wait 3", "show")));
+                    "press MagicWatchAdButton", "wait 3", "show", "wait 11", "partner leave", "wait 1", "press HolographicWatchAdButton", "wait 3", "show")));
                 Assert.Contains("PartnerArmCountdownSeconds", shown[0]);
                 Assert.Contains("PlayerArmCountdownSeconds", shown[1]);
                 Assert.DoesNotContain("PartnerArmCountdownSeconds", shown[1]);

@@ -122,5 +122,20 @@ namespace Tests
             Object.DestroyImmediate(holder);
             Assert.Null(Board.GetPieceOnBoard(new BoardPoint(-1, 3)));
         }
+
+        [Fact]
+        public void APieceWhoseSquareIsTakenGetsTheNearestFreeSquare()
+        {
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
+            {
+                phone.Play("tap HaveMarkerButton", "tap StartButton", "track board on", "wait 4");
+                // The queen leaves d1 and a knight takes e1: d1 is the king's only free neighbour.
+                phone.Find("queenWhite").GetComponent<ChessPiece>().SetCustomCurrentPoint(Point("d4"));
+                phone.Find("knightWhite_02").GetComponent<ChessPiece>().SetCustomCurrentPoint(Point("e1"));
+                Assert.Equal(Point("d1"), Board.FindFreeSquareForPiece(phone.Find("kingWhite").GetComponent<ChessPiece>()));
+            }
+        }
     }
 }

@@ -173,7 +173,7 @@ namespace Tests
                 Assert.Contains("DebugButtonText", hidden);
                 Assert.Contains("AdsButtonText", game.Play("tap DebugButton", "show"));
 
-                output = game.Play("press ShopButton", "wait 2", "press MagicWatchAdButton", "wait 12", "show", "tap SkipTimersButton", "wait 1", "show");
+                output = game.Play("press ShopButton", "wait 2", "press MagicWatchAdButton", "wait 14", "show", "tap SkipTimersButton", "wait 1", "show");
                 Assert.Matches("MagicTimer: 14:5\\d\n", HostRun.Shown(output)[0]);
                 Assert.Matches("MagicTimer: 00:0[34]\n", HostRun.Shown(output)[1]);
 

@@ -10,7 +10,7 @@ namespace Tests
     /// <summary>
     /// The settings box from the start command: it appears with its marker, its buttons turn it to
     /// their panels, its switches give move hints and zero gravity and come back with the session,
-    /// Undo, Redo and Reset, and the game modes.
+    /// Undo, Redo and Reset, the game modes, and the ad arm that rises from it.
     /// </summary>
     [Collection("Board")]
     public class SettingsBoxTests
@@ -121,6 +121,26 @@ namespace Tests
                 phone.Play("card d7 0.1", "wait 1", "card d7 0.3", "wait 1", "card e2 0.3", "card e2 0.1", "wait 1", "card e2 0.3", "wait 2");
                 Assert.Empty(phone.Raised());
                 Assert.Equal("rnbqkbnr/pppppppp/......../......../......../......../PPPP.PPP/RNBQKBNR", phone.Board);
+            }
+        }
+
+        [Fact]
+        public void AfterTheAdTheArmInTheBoxInViewReplaysItsReachFor1Point6Seconds()
+        {
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
+            {
+                phone.Play("checkip on");
+                phone.Play(START);
+                phone.Play("press ShopButton", "wait 2", "press MagicWatchAdButton");
+                var blackScreen = phone.Find("AdBlackScreen");
+                for (int i = 0; i < 400 && !blackScreen.activeSelf; i++)
+                    phone.Play("wait 0.05");
+                phone.Play("wait 1.2");
+                Assert.True(blackScreen.activeSelf);
+                phone.Play("wait 0.6");
+                Assert.False(blackScreen.activeSelf);
             }
         }
 

@@ -26,7 +26,7 @@ namespace Tests
             "track card on", "press ShopButton", "wait 2"
         };
 
-        private static readonly string[] MAGIC_TRIAL = { "press MagicWatchAdButton", "wait 12" };
+        private static readonly string[] MAGIC_TRIAL = { "press MagicWatchAdButton", "wait 14" };
 
         /// <summary>
         /// With the network; with StartupHook in the host's process, and then the store paid or the
@@ -136,7 +136,7 @@ namespace Tests
             using (var run = new HostRun())
             {
                 first = Play(run, Settings(), "ad skip", "press MagicWatchAdButton", "wait 12", "show",
-                    "press MagicWatchAdButton", "wait 2", "show", "wait 10", "show", "press DefaultEquipButton", "wait 10", "show");
+                    "press MagicWatchAdButton", "wait 2", "show", "wait 12", "show", "press DefaultEquipButton", "wait 10", "show");
                 second = run.Play(Settings(), SHOP.Concat(new[] { "show", "press MagicWatchAdButton", "wait 10", "show" }).ToArray());
             }
             var shown = HostRun.Shown(first);
@@ -165,8 +165,8 @@ namespace Tests
             {
                 output = Play(run, Settings(true, false, true), MAGIC_TRIAL.Concat(new[]
                 {
-                    "press HolographicWatchAdButton", "wait 14", "show", "tap SkipTimersButton", "wait 7", "show", "wait 10", "show",
-                    "press MagicWatchAdButton", "wait 14", "show"
+                    "press HolographicWatchAdButton", "wait 16", "show", "tap SkipTimersButton", "wait 7", "show", "wait 10", "show",
+                    "press MagicWatchAdButton", "wait 16", "show"
                 }).ToArray());
             }
             var shown = HostRun.Shown(output);

@@ -184,8 +184,9 @@ namespace Scripts.Extensions
             if (CurrentPiece != piece)
             {
                 Debug.LogWarning("Try to disconnect other piece");
-                // On a mismatch the requested piece is released anyway, so it does not stay
-                // kinematic.
+                // On a mismatch the held piece is released first, then the requested one, so
+                // neither stays kinematic.
+                DisconnectPiece(CurrentPiece);
                 CurrentPiece = piece;
             }
 
