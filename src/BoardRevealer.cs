@@ -44,9 +44,13 @@ public class BoardRevealer : MonoBehaviour
         // The latest Awake wins, so the instance swapped in by ReplaceRevealer becomes Instance.
         Instance = this;
         animator = GetComponent<Animator>();
-        // Subscribes to a static event without unsubscribing, so each new revealer instance adds
-        // another handler.
+        // Subscribes to a static event; OnDestroy unsubscribes, so only live revealers handle it.
         FullRevealAfterMiddle += ShowDeadPiecesAfterMiddleOfReveal;
+    }
+
+    private void OnDestroy()
+    {
+        FullRevealAfterMiddle -= ShowDeadPiecesAfterMiddleOfReveal;
     }
 
     public void PlayFullReveal()

@@ -182,7 +182,7 @@ public class ChessPiece : MonoBehaviour
         }
         
         if (Physics.Raycast(startPosition, direction, out RaycastHit hit, distance, SURFACE_MASK,
-            QueryTriggerInteraction.Ignore))
+            interactWithTrigger ? QueryTriggerInteraction.Collide : QueryTriggerInteraction.Ignore))
         {
             // Hits on the board's children are ignored while the board is not visible, so an
             // untracked board gives no surface.
@@ -330,13 +330,14 @@ public class ChessPiece : MonoBehaviour
 
     /// <summary>
     /// Waits 0.1 s for the piece to tip. It is captured only if tilted past 25 degrees and fallen
-    /// for less than 0.5 s, so a piece already lying down is not captured again.
+    /// for less than 0.5 s, so a piece already lying down is not captured again, and only while
+    /// the attacker is still held.
     /// </summary>
     IEnumerator TiltChecker(ChessPiece chessPiece)
     {
         yield return new WaitForSeconds(0.1f);
         var tiltAngle = GetTiltAngle();
-        if (tiltAngle > 25 && fallenTime < 0.5f)
+        if (tiltAngle > 25 && fallenTime < 0.5f && chessPiece.IsAttachedToCard)
             chessPiece.CardAttachedTo.CallTakeBeatenPiece(this);
     }
 
@@ -539,12 +540,12 @@ public class ChessPiece : MonoBehaviour
 
     public void FromChessData(ChessPieceData pieceData)
     {
-        // The pose is set first so the square is computed from the loaded position, then
-        // activation is applied.
+        // The pose and activation are set first so the square is computed from the loaded
+        // position and activation.
         transform.localPosition = pieceData.position;
         transform.localRotation = pieceData.rotation;
-        TrySetupCurrentPoint();
         ActiveInCurrentMode = pieceData.activeInCurrentMode;
+        TrySetupCurrentPoint();
         
 
 

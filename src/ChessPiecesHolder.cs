@@ -46,7 +46,8 @@ public class ChessPiecesHolder : Singleton<ChessPiecesHolder>
     }
 
     /// <summary>
-    /// Re-registers every piece's square every 1.5 s for the lifetime of the holder.
+    /// Re-registers every piece's square every 1.5 s for the lifetime of the holder, while the
+    /// board is visible and the pieces are ready.
     /// </summary>
     IEnumerator SetupCurrentPoints()
     {
@@ -55,6 +56,7 @@ public class ChessPiecesHolder : Singleton<ChessPiecesHolder>
             if (ChessboardTrackingHandler.Instance == null || !ChessboardTrackingHandler.Instance.IsVisible || !PiecesAreReady)
             {
                 yield return new WaitForEndOfFrame();
+                continue;
             }
 
             foreach (var piece in Controllers.Values)

@@ -54,8 +54,8 @@ public class GameModesController : Singleton<GameModesController>
     /// </summary>
     public void OnToggleZeroGravityFeature(bool toEnable)
     {
-        // The local flag is stored here. The gravity change itself is applied by
-        // SetLocalGameFeature.
+        // The local flag is stored here at once. SetLocalGameFeature stores it on every client
+        // and applies the gravity change.
         featureStatuses[GameFeature.ZeroGravity] = toEnable;
         GlobalCalls.Instance.CallSetGameFeature(GameFeature.ZeroGravity, toEnable);
     }
@@ -101,7 +101,7 @@ public class GameModesController : Singleton<GameModesController>
                 CurrentGameMode = HPMode.Instance;
                 break;
 
-            // Any type other than Pawns or HP, including Unknown, falls back to Classic.
+            // Any type other than Pawns or HP, including None, falls back to Classic.
             default:
                 CurrentGameMode = ClassicMode.Instance;
                 break;
@@ -119,6 +119,7 @@ public class GameModesController : Singleton<GameModesController>
         switch (feature)
         {
             case GameFeature.ZeroGravity:
+                featureStatuses[feature] = toEnable;
                 SetActiveZeroGravityFeature(toEnable);
                 break;
 

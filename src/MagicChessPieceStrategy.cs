@@ -183,6 +183,7 @@ public class MagicChessPieceStrategy : ChessPieceStrategy
             yield return new WaitForEndOfFrame();
         }
 
+        piece.transform.position = targetPosition;
         piece.TrySetKinematic(false);
         Singleton<SoundManager>.Instance.StopSound(centeringSoundId);
     }

@@ -55,8 +55,7 @@ public class ShakeChecker : MonoBehaviour
                 yield return new WaitForEndOfFrame();
                 startPosition = transform.position;
                 prevPosition = startPosition;
-                // This restores the window's start acceleration, not the current reading.
-                prevAcceleration = startAcceleration;
+                prevAcceleration = Input.acceleration;
                 continue;
             }
 
