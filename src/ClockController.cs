@@ -87,6 +87,10 @@ public class ClockController : Singleton<ClockController>
     /// if the type is still the same.
     /// </summary>
     private ClockType previousClockType;
+    /// <summary>
+    /// Whether hiding the switch buttons paused a running clock, so showing them resumes only then.
+    /// </summary>
+    private bool isPausedBySwitchButtons;
     private bool isPaused;
     /// <summary>
     /// While true, settings changes do not trigger a reset; it lets a restore apply both sides'
@@ -273,6 +277,9 @@ public class ClockController : Singleton<ClockController>
         isRestoringData = true;
 
         previousClockType = clockData.ClockType;
+        // The saved data does not hold the pause, so a clock restored with its buttons hidden
+        // resumes when they are shown.
+        isPausedBySwitchButtons = true;
         CurrentType = clockData.ClockType;
 
         ClockTypeChanged.SafeInvoke();
@@ -398,13 +405,15 @@ public class ClockController : Singleton<ClockController>
     }
 
     /// <summary>
-    /// Showing the buttons pauses a running clock; hiding them resumes only if the type has not
-    /// changed while hidden.
+    /// Hiding the buttons (raised with true, the state before the toggle) pauses a running clock;
+    /// showing them resumes only a clock that hiding paused, and only if the type has not changed
+    /// while hidden.
     /// </summary>
     private void OnSwitchButtonsStateChanged(bool isSwitchButtonsShown)
     {
         if (isSwitchButtonsShown)
         {
+            isPausedBySwitchButtons = !IsPaused;
             if (!IsPaused)
             {
                 previousClockType = CurrentType;
@@ -413,7 +422,7 @@ public class ClockController : Singleton<ClockController>
         }
         else
         {
-            if (CurrentType == previousClockType)
+            if (isPausedBySwitchButtons && CurrentType == previousClockType)
             {
                 SimpleResume();
             }

@@ -75,7 +75,7 @@ public class ClockSettingsButton: MonoBehaviour
         if (clockButtonTimeType == TimeType.Minutes)
         {
             UITextFrame3D minutes = associatedFrames3D.First(f => f.timeType == TimeType.Minutes).textFrames3D;
-            minutes.Text = $"{clockSettings.Time.Hours:00}:{clockSettings.Time.Minutes:00}";
+            minutes.Text = $"{(int)clockSettings.Time.TotalHours:00}:{clockSettings.Time.Minutes:00}";
         }
         else if (clockButtonTimeType == TimeType.Seconds)
         {
@@ -127,12 +127,12 @@ public class ClockSettingsButton: MonoBehaviour
                 // capped at 99:59.
                 if (clockSettings.Time.Minutes + increment < 60)
                 {
-                    clockSettings.Time = new TimeSpan(clockSettings.Time.Hours, clockSettings.Time.Minutes + increment, clockSettings.Time.Seconds);
+                    clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours, clockSettings.Time.Minutes + increment, clockSettings.Time.Seconds);
                 }
-                else if (clockSettings.Time.Hours < 99)
+                else if ((int)clockSettings.Time.TotalHours < 99)
                 {
                     int remainingMinutes = clockSettings.Time.Minutes + increment - 60;
-                    clockSettings.Time = new TimeSpan(clockSettings.Time.Hours + 1, remainingMinutes, clockSettings.Time.Seconds);
+                    clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours + 1, remainingMinutes, clockSettings.Time.Seconds);
                 }
                 else
                 {
@@ -143,12 +143,12 @@ public class ClockSettingsButton: MonoBehaviour
                 // 1:58. An exact zero also borrows, so 1:05 minus 5 gives 0:60.
                 if (clockSettings.Time.Minutes - increment > 0)
                 {
-                    clockSettings.Time = new TimeSpan(clockSettings.Time.Hours, clockSettings.Time.Minutes - increment, clockSettings.Time.Seconds);
+                    clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours, clockSettings.Time.Minutes - increment, clockSettings.Time.Seconds);
                 }
-                else if (clockSettings.Time.Hours > 0)
+                else if ((int)clockSettings.Time.TotalHours > 0)
                 {
                     int remainingMinutes = 60 - (increment - clockSettings.Time.Minutes);
-                    clockSettings.Time = new TimeSpan(clockSettings.Time.Hours - 1, remainingMinutes, clockSettings.Time.Seconds);
+                    clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours - 1, remainingMinutes, clockSettings.Time.Seconds);
                 }
                 else
                 {
@@ -156,7 +156,7 @@ public class ClockSettingsButton: MonoBehaviour
                 }
             }
 
-            minutes.Text = $"{clockSettings.Time.Hours:00}:{clockSettings.Time.Minutes:00}";
+            minutes.Text = $"{(int)clockSettings.Time.TotalHours:00}:{clockSettings.Time.Minutes:00}";
         }
         else if (clockButtonTimeType == TimeType.Seconds)
         {
@@ -167,11 +167,11 @@ public class ClockSettingsButton: MonoBehaviour
                 // Seconds never carry into minutes; they are clamped to the range 0 to 59.
                 if (clockSettings.Time.Seconds + increment < 60)
                 {
-                    clockSettings.Time = new TimeSpan(clockSettings.Time.Hours, clockSettings.Time.Minutes, clockSettings.Time.Seconds + increment);
+                    clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours, clockSettings.Time.Minutes, clockSettings.Time.Seconds + increment);
                 }
                 else
                 {
-                    clockSettings.Time = new TimeSpan(clockSettings.Time.Hours, clockSettings.Time.Minutes, 59);
+                    clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours, clockSettings.Time.Minutes, 59);
                 }
 
             }
@@ -179,11 +179,11 @@ public class ClockSettingsButton: MonoBehaviour
             {
                 if (clockSettings.Time.Seconds - increment > 0)
                 {
-                    clockSettings.Time = new TimeSpan(clockSettings.Time.Hours, clockSettings.Time.Minutes, clockSettings.Time.Seconds - increment);
+                    clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours, clockSettings.Time.Minutes, clockSettings.Time.Seconds - increment);
                 }
                 else
                 {
-                    clockSettings.Time = new TimeSpan(clockSettings.Time.Hours, clockSettings.Time.Minutes, 0);
+                    clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours, clockSettings.Time.Minutes, 0);
                 }
             }
 

@@ -184,11 +184,11 @@ public class EditableClockField : MonoBehaviour
         }
         else if (clockFieldTimeType == ClockFieldTimeType.Minutes)
         {
-            clockSettings.Time = new TimeSpan(clockSettings.Time.Hours, value, clockSettings.Time.Seconds);
+            clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours, value, clockSettings.Time.Seconds);
         }
         else if (clockFieldTimeType == ClockFieldTimeType.Seconds)
         {
-            clockSettings.Time = new TimeSpan(clockSettings.Time.Hours, clockSettings.Time.Minutes, value);
+            clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours, clockSettings.Time.Minutes, value);
         }
         else if (clockFieldTimeType == ClockFieldTimeType.Increment)
         {

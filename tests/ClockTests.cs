@@ -120,6 +120,14 @@ namespace Tests
         }
 
         [Fact]
+        public void AClockPausedByItsButtonStaysPausedWhenTheSwitchButtonsAreHiddenAndShownAgain()
+        {
+            string output = Play("press SwitchPlaceBottom", "wait 2", "press ClockPauseButton", "wait 1", "show",
+                "press ClockActivateButton", "wait 3", "press ClockActivateButton", "wait 5", "show");
+            Assert.Equal(Text(Shown(output, 0), "WhiteClock"), Text(Shown(output, 1), "WhiteClock"));
+        }
+
+        [Fact]
         public void TheStepButtonsChangeBothSidesAndStepFasterWhenRepeated()
         {
             string output = Play("press ClockSettingsButton", "wait 3", "press CommonMinutesUpButton", "press CommonMinutesUpButton",
@@ -212,6 +220,14 @@ namespace Tests
             Assert.Equal("53", Text(Shown(output, 1), "CommonSecondsText"));
             Assert.Equal("00", Text(Shown(output, 2), "CommonSecondsFieldLabel"));
             Assert.Equal("20:00", Text(Shown(output, 2), "SwitchButtonClockTop"));
+        }
+
+        [Fact]
+        public void TypedHoursOfADayOrMoreStayWhenTheMinutesAreTyped()
+        {
+            string output = Play(SETTINGS.Concat(new[] { "press CommonHoursField", "press ClockDigit3", "press ClockDigit0",
+                "press CommonMinutesField", "press ClockDigit5", "wait 1", "show" }).ToArray());
+            Assert.Equal("30:05:00", Text(Shown(output), "SwitchButtonClockBottom"));
         }
 
         [Fact]
