@@ -124,8 +124,11 @@ public class ButtonCube3D : MonoBehaviour
             return;
         }
         inContact = false;
-        // Releasing here frees the shared slot for any button, not only this one.
-        buttonInTouch = null;
+        // Only the button that holds the shared slot frees it.
+        if (buttonInTouch == this)
+        {
+            buttonInTouch = null;
+        }
     }
 
     private void TryClick()

@@ -89,6 +89,8 @@ public class SettingsPanelRotator : MonoBehaviour {
 
     private Coroutine waitingForTransitionEndCoroutine;
 
+    private GameObject rotatingCopy;
+
     #endregion Private Fields
 
     #region PublicProperties
@@ -319,10 +321,13 @@ public class SettingsPanelRotator : MonoBehaviour {
     }
 
     public void RotateToPanel(PanelType type) {
-        // An interrupted rotation is cut short: coroutines stop, toggling the Animator resets it,
-        // and the pending target is committed at once.
+        // An interrupted rotation is cut short: coroutines stop, a copy being rotated away is
+        // destroyed, toggling the Animator resets it, and the pending target is committed at once.
         if(InTransition) {
             StopAllCoroutines();
+            if(rotatingCopy) {
+                Destroy(rotatingCopy);
+            }
             animator.enabled = false;
             animator.enabled = true;
             isTop = false;
@@ -330,12 +335,13 @@ public class SettingsPanelRotator : MonoBehaviour {
         }
 
         // Rotating to the panel already shown rotates a stripped copy away while the real panel
-        // rotates in again; the copy is destroyed when the rotation ends.
+        // rotates in again; the copy is destroyed when the rotation ends or is cut short.
         if(CurrentPanel != null && CurrentPanel == panels[type]) {
             // The original is deactivated during Instantiate so the clone starts inactive and its
             // scripts do not run before they are removed.
             CurrentPanel.gameObject.SetActive(false);
             GameObject duplicate = Instantiate(CurrentPanel.gameObject, CurrentPanel.transform.parent);
+            rotatingCopy = duplicate;
             CurrentPanel.gameObject.SetActive(true);
             duplicate.transform.position = CurrentPanel.transform.position;
             duplicate.transform.localEulerAngles = duplicate.transform.localEulerAngles.SetZ(0);

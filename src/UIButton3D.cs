@@ -70,6 +70,16 @@ public class UIButton3D : UIElement3D
         buttonMesh.transform.localPosition = defaultPosition;
     }
 
+    // A button deactivated mid-contact, e.g. when its click hides it or its panel, gets no trigger
+    // exit, so contact is ended by hand here.
+    private void OnDisable()
+    {
+        if (inContact)
+        {
+            OnTriggerExit(currentCollider);
+        }
+    }
+
     protected virtual void Update()
     {
         if (!inContact)
@@ -85,9 +95,9 @@ public class UIButton3D : UIElement3D
         }
         else
         {
-            // A card disabled or deactivated mid-contact sends no trigger exit, so contact is
-            // ended by hand here.
-            if (!currentCollider.gameObject.activeInHierarchy || !currentCollider.enabled)
+            // A card disabled, deactivated or destroyed mid-contact sends no trigger exit, so
+            // contact is ended by hand here.
+            if (!currentCollider || !currentCollider.gameObject.activeInHierarchy || !currentCollider.enabled)
             {
                 OnTriggerExit(currentCollider);
             }
@@ -160,7 +170,7 @@ public class UIButton3D : UIElement3D
 
     protected override void OnCardContactEnd(Collider card)
     {
-        if (!isPhysical)
+        if (!isPhysical || buttonInTouch != this)
         {
             return;
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 using UnityEngine;
@@ -10,7 +11,8 @@ namespace Tests
     /// <summary>
     /// The settings box from the start command: it appears with its marker, its buttons turn it to
     /// their panels, its switches give move hints and zero gravity and come back with the session,
-    /// Undo, Redo and Reset, and the game modes.
+    /// Undo, Redo and Reset, and the game modes; a button held down as its click hides it, and a turn
+    /// cut short.
     /// </summary>
     [Collection("Board")]
     public class SettingsBoxTests
@@ -102,6 +104,40 @@ namespace Tests
                 Assert.Contains("Tooltip: Purchase theme to remove ads and enable clock!", clock);
                 Assert.DoesNotContain("ClockButton pressed", clock);
                 Assert.Contains("UndoButtonLabel: Undo", clock);
+            }
+        }
+
+        [Fact]
+        public void AButtonHeldDownWhileItsClickHidesItLeavesTheOtherButtonsWorking()
+        {
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
+            {
+                phone.Play(new[] { "checkip on" }.Concat(START).Concat(new[] { "press ShopButton", "wait 2" }).ToArray());
+                Vector3 button = phone.Find("MagicWatchAdButton").transform.position;
+                Bounds grabber = phone.Find("GrabberCollider").GetComponent<Collider>().bounds;
+                Vector3 side = (grabber.min + grabber.max) / 2f - phone.Find("PlayerCard").transform.position;
+                phone.Play(string.Format(CultureInfo.InvariantCulture, "card {0} {1} {2}", button.x - side.x, button.y + 0.005f, button.z - side.z),
+                    "wait 15", string.Format(CultureInfo.InvariantCulture, "card {0} {1} {2}", button.x - side.x, button.y + 0.3f, button.z - side.z));
+                Assert.Contains("UndoButtonLabel: Undo", phone.Play("press ShopBackButton", "wait 3", "show"));
+            }
+        }
+
+        [Fact]
+        public void ATurnToTheSamePanelCutShortLeavesNoCopyOfThePanel()
+        {
+            if (GameInProcess.InOwnContext(this))
+                return;
+            using (var phone = new GameInProcess())
+            {
+                phone.Play(START);
+                phone.Play("press ClockButton", "wait 2", "press ClockActivateButton", "wait 0.6");
+                Assert.Contains(EngineHost.AllObjects, go => go.name == "ClockPanel(Clone)");
+                // Another turn asked for meanwhile, as a skin change that takes the clock away asks.
+                SettingsController.Instance.Rotator.RotateToPanel(PanelType.Settings);
+                phone.Play("wait 2");
+                Assert.DoesNotContain(EngineHost.AllObjects, go => go.name == "ClockPanel(Clone)");
             }
         }
 
