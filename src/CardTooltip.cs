@@ -62,6 +62,10 @@ public class CardTooltip : MonoBehaviour
     {
         PlayerCard.PieceAttached -= OnFirstTimeAttached;
         NetworkStatus.NetworkRequiredAction -= OnNetworkRequiredAction;
+        if (Singleton<CardChessClock>.Instance != null)
+        {
+            Singleton<CardChessClock>.Instance.CardChessClockStateChanged -= OnCardChessClockStateChanged;
+        }
     }
 
     private void Update()
@@ -87,7 +91,7 @@ public class CardTooltip : MonoBehaviour
         // Hides only if the tutorial text is still showing, so a newer custom tooltip stays
         // visible.
         if (tooltipText.text.Equals(PICK_ME_TEXT))
-            gameObject.SetActive(false);
+            HideTooltip();
     }
 
     private void OnNetworkRequiredAction()

@@ -16,8 +16,8 @@ public class Hint : MonoBehaviour
     {
         hintLabel.text = text;
         gameObject.SetActive(true);
-        // Each call starts a new timer without stopping earlier ones, so an older timer can hide a
-        // newer hint early.
+        // Each call stops the earlier timer, so it can't hide a newer hint early.
+        StopAllCoroutines();
         StartCoroutine(HideHintWithDelay(showDuration));
     }
 
