@@ -45,10 +45,9 @@ public class SkinnableBoard : SkinnableGameObjects
 	protected Vector3 revealHolographicUnderboxPosition = default;
 
 	/// <summary>
-	/// Static, so it is shared across instances and survives this object's destruction; a reloaded
-	/// board will not re-run Initialize while this stays true.
+	/// Per board, so a reloaded board runs Initialize again.
 	/// </summary>
-	protected static bool initialized = false;
+	protected bool initialized = false;
 	protected Vector3 defaultMedievalUnderboxPosition = default;
 	protected Vector3 defaultMedievalUnderboxScale = default;
 	protected Vector3 defaultHolographicUnderboxPosition = default;
@@ -75,7 +74,7 @@ public class SkinnableBoard : SkinnableGameObjects
                 instance = FindObjectOfType<SkinnableBoard>();
             }
 
-            if (!initialized)
+            if (!instance.initialized)
             {
                 instance.Initialize();
             }
@@ -114,9 +113,14 @@ public class SkinnableBoard : SkinnableGameObjects
 			}
 		}
 
-		// Subscribed once per Initialize; because the flag is static, a second board never
-		// subscribes.
+		// Subscribed once per Initialize and removed in OnDestroy.
 		BoardRevealer.BeforeFullReveal += this.MoveUnderboxBeforeReveal;
+	}
+
+	private void OnDestroy()
+	{
+		BoardRevealer.BeforeFullReveal -= this.MoveUnderboxBeforeReveal;
+		SkinsController.SkinChanged -= this.MoveUnderboxOnSkinChanged;
 	}
 
 	protected override void Awake()
@@ -261,19 +265,21 @@ public class SkinnableBoard : SkinnableGameObjects
             return;
         }
 
-        // The underbox is parked at its reveal pose and the handler is armed to slide it back to
-        // its default after the change.
+        // The underbox is parked at its reveal pose and the handler is armed, once however often
+        // this runs before the change ends, to slide it back to its default after the change.
         if (skin == Skin.Medieval)
         {
             this.medievalUnderbox.transform.localPosition = this.revealMedievalUnderboxPosition;
             this.medievalUnderbox.transform.localScale = this.revealMedievalUnderboxScale;
 
+            SkinsController.SkinChanged -= this.MoveUnderboxOnSkinChanged;
             SkinsController.SkinChanged += this.MoveUnderboxOnSkinChanged;
         }
         else if (skin == Skin.Holographic)
         {
             this.holographicUnderbox.transform.localPosition = this.revealHolographicUnderboxPosition;
 
+            SkinsController.SkinChanged -= this.MoveUnderboxOnSkinChanged;
             SkinsController.SkinChanged += this.MoveUnderboxOnSkinChanged;
         }
 	}

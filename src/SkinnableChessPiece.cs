@@ -41,6 +41,8 @@ public class SkinnableChessPiece : MonoBehaviour, ISkinnable
         {
             case Skin.Holographic:
                 SetViewAndPhysics(defaultMesh, holographicMaterial);
+                // The default mesh takes the default top point.
+                controller.Strategies.DefaultStrategy.SwitchTopPoint(Skin.Default);
                 break;
             case Skin.Medieval:
                 SetViewAndPhysics(medievalMesh, medievalMaterial, medievalColliderMesh);

@@ -4,8 +4,8 @@
  * tracking isn't initialized, or it is animated. An animated change waits for panel and board
  * transitions to end and plays a full board reveal. At the reveal's midpoint it re-skins items one
  * per frame, then fires SkinChanged and SkinChangeInTheMiddle. allowSkinChanging blocks a second
- * animated change until BoardRevealer reports the reveal ended. The Network methods only forward
- * the skin to GlobalCalls.
+ * animated change until BoardRevealer reports the reveal ended; the last skin asked for meanwhile
+ * is applied then. The Network methods only forward the skin to GlobalCalls.
  */
 using System;
 using System.Collections;
@@ -140,8 +140,9 @@ public class SkinsController : Singleton<SkinsController>
         if (CurrentSkin == skin)
             return;
 
-        // Without board tracking there is no reveal to play, so the change is applied at once.
-        if (!ChessboardTrackingHandler.Instance.Initialized)
+        // Without board tracking there is no reveal to play, so the change is applied at once,
+        // unless an animated change is still running: then it is deferred like any other.
+        if (!ChessboardTrackingHandler.Instance.Initialized && IsSkinChangeEnded)
         {
             SetLocalSkinImmediately(skin);
             return;
@@ -202,13 +203,17 @@ public class SkinsController : Singleton<SkinsController>
     private void OnRevealEnded()
     {
         // Reveals that end while changes are allowed are ignored. Otherwise changes are unlocked
-        // and delayedSkin is reset to None.
+        // and a deferred skin, reset to None first, is applied now.
         if (allowSkinChanging)
             return;
 
         allowSkinChanging = true;
         if (delayedSkin != Skin.None)
+        {
+            Skin skin = delayedSkin;
             delayedSkin = Skin.None;
+            SetLocalSkin(skin);
+        }
     }
 
     private IEnumerator SetSkinForItemsDelayed(Skin skin)

@@ -117,16 +117,28 @@ namespace Tests
                 output = Play(run, Settings(true, true), "press FirstSideBuyAllButton", "wait 3",
                     "press MagicEquipButton", "wait 10", "press HolographicEquipButton", "wait 10",
                     "press FirstSideNextButton", "wait 2", "press MedievalEquipButton", "wait 10",
-                    "press SecondSideNextButton", "wait 2", "press DefaultEquipButton", "wait 10");
+                    "press SecondSideNextButton", "wait 2", "press HolographicEquipButton", "wait 10", "press DefaultEquipButton", "wait 10");
             }
             Assert.Equal(new[]
             {
-                "skin=Magic board=DefaultBoard piece=pawnWhite_01/pawnWhite_01 arm=Arm grabber=Magnetclassic box=ButtonDefault0 text=ButtonTextDefault strategy=Magic card=MagicGrabberStrategy wide=False",
-                "skin=Holographic board=HolographicBoard piece=pawnWhite_01/pawnWhite_01Holographic arm=ArmHolographic grabber=Magnetholo box=ButtonHolographic0 text=ButtonTextHolographic strategy=Default card=DefaultGrabberStrategy wide=False",
-                "skin=Medieval board=MedievalBoard piece=pawnWhite_01Medieval/pawnWhite_01Medieval arm=Arm grabber=Magnetmedieval box=ButtonMedieval0 text=ButtonTextMedieval strategy=Default card=DefaultGrabberStrategy wide=True",
-                "skin=Default board=DefaultBoard piece=pawnWhite_01/pawnWhite_01 arm=Arm grabber=Magnetclassic box=ButtonDefault0 text=ButtonTextDefault strategy=Default card=DefaultGrabberStrategy wide=False"
+                "skin=Magic board=DefaultBoard piece=pawnWhite_01/pawnWhite_01 arm=Arm grabber=Magnetclassic box=ButtonDefault0 text=ButtonTextDefault strategy=Magic card=MagicGrabberStrategy wide=False top=TopPoint",
+                "skin=Holographic board=HolographicBoard piece=pawnWhite_01/pawnWhite_01Holographic arm=ArmHolographic grabber=Magnetholo box=ButtonHolographic0 text=ButtonTextHolographic strategy=Default card=DefaultGrabberStrategy wide=False top=TopPoint",
+                "skin=Medieval board=MedievalBoard piece=pawnWhite_01Medieval/pawnWhite_01Medieval arm=Arm grabber=Magnetmedieval box=ButtonMedieval0 text=ButtonTextMedieval strategy=Default card=DefaultGrabberStrategy wide=True top=MedievalTopPoint",
+                "skin=Holographic board=HolographicBoard piece=pawnWhite_01/pawnWhite_01Holographic arm=ArmHolographic grabber=Magnetholo box=ButtonHolographic0 text=ButtonTextHolographic strategy=Default card=DefaultGrabberStrategy wide=False top=TopPoint",
+                "skin=Default board=DefaultBoard piece=pawnWhite_01/pawnWhite_01 arm=Arm grabber=Magnetclassic box=ButtonDefault0 text=ButtonTextDefault strategy=Default card=DefaultGrabberStrategy wide=False top=TopPoint"
             }, Probes(output));
-            Assert.Equal(4, Regex.Matches(output, "Playing full reveal").Count);
+            Assert.Equal(5, Regex.Matches(output, "Playing full reveal").Count);
+        }
+
+        [Fact]
+        public void AThemeAskedForWhileAnotherComesIsEquippedAfterIt()
+        {
+            string output;
+            var settings = Settings(true, true);
+            settings[StartupHook.SECOND_SKIN] = "Holographic";
+            using (var run = new HostRun())
+                output = Play(run, settings, "press FirstSideBuyAllButton", "wait 3", "press MagicEquipButton", "wait 10");
+            Assert.Equal(new[] { "Magic", "Holographic" }, Probes(output).Select(probe => probe.Substring(5, probe.IndexOf(' ') - 5)));
         }
 
         [Fact]
@@ -219,17 +231,21 @@ namespace Tests
 /// Test code that the runtime loads into the host's own process when a shop test names this
 /// assembly in DOTNET_STARTUP_HOOKS: it turns the billing stand-in to paid (SHOP_TEST_PAID) or the
 /// build to a developer's, whose debug panel skips the trial timers (SHOP_TEST_DEBUG_BUILD), when
-/// the test asks, and after each skin change prints, a frame later, what the skinnable parts
-/// show: "[probe] skin=... board=... piece=mesh/material arm=... grabber=... box=... text=...
-/// strategy=... card=... wide=..." (wide: a square's width beyond the usual board still counts as
-/// inside it, as on the larger Medieval board).
+/// the test asks; a frame after the first skin change starts it asks once for the skin named in
+/// SHOP_TEST_SECOND_SKIN, as a partner's equip would; and after each skin change it prints, a
+/// frame later, what the skinnable parts show: "[probe] skin=... board=... piece=mesh/material
+/// arm=... grabber=... box=... text=... strategy=... card=... wide=... top=..." (wide: a square's
+/// width beyond the usual board still counts as inside it, as on the larger Medieval board; top:
+/// the piece's top point, where the card holds it).
 /// </summary>
 internal static class StartupHook
 {
     public const string PAID = "SHOP_TEST_PAID";
     public const string DEBUG_BUILD = "SHOP_TEST_DEBUG_BUILD";
+    public const string SECOND_SKIN = "SHOP_TEST_SECOND_SKIN";
 
     private static bool changed;
+    private static string second = Environment.GetEnvironmentVariable(SECOND_SKIN), asked;
 
     public static void Initialize()
     {
@@ -238,8 +254,14 @@ internal static class StartupHook
         if (Environment.GetEnvironmentVariable(DEBUG_BUILD) == "1")
             Host.Scene.DebugBuild = true;
         SkinsController.SkinChanged += immediately => changed = true;
+        SkinsController.SkinChangeStarted += skin => asked = second;
         EngineHost.FrameStarted += () =>
         {
+            if (asked != null)
+            {
+                SkinsController.Instance.SetNetworkSkin(Enum.Parse<Skin>(asked));
+                asked = second = null;
+            }
             if (!changed)
                 return;
             changed = false;
@@ -265,6 +287,7 @@ internal static class StartupHook
             + " text=" + Find("ShopButtonLabel").GetComponent<TextMeshPro>().font.name
             + " strategy=" + StrategiesController.Instance.CurrentStrategyType
             + " card=" + PlayerCard.Local.Components.Strategies.CurrentStrategy.GetType().Name
-            + " wide=" + Board.IsInsideInnerBoard(new Vector3(25f, 0f, 0f));
+            + " wide=" + Board.IsInsideInnerBoard(new Vector3(25f, 0f, 0f))
+            + " top=" + piece.Strategies.CurrentStrategy.TopPoint.name;
     }
 }
