@@ -1,7 +1,8 @@
 /*
  * Stores BinaryFormatter-serialized objects as files in a Sessions folder under Unity's persistent
  * data path, named by the caller. Save writes on a new background thread, with saves serialized by
- * a shared lock. Load, Delete and ClearAll run synchronously on the caller's thread.
+ * a shared lock. Load, Delete and ClearAll run synchronously on the caller's thread; Load waits
+ * on the same lock, so it never opens a file while a save is writing it.
  */
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -62,6 +63,7 @@ public static class DataSaver
         BinaryFormatter binaryFormatter = new BinaryFormatter();
         T data = null;
 
+        lock (locker)
         using (FileStream file = File.Open(path, FileMode.Open))
         {
             try

@@ -1,8 +1,9 @@
 /*
  * Coroutine that copies two Vuforia dataset files from streaming assets into
  * persistentDataPath/Vuforia, then raises ExctractCompleted. A file that already exists at the
- * destination is skipped. The event is raised even when both files were skipped. It must be run
- * through StartCoroutine, because the reads are awaited by yielding the WWW request.
+ * destination is skipped, and one that cannot be read is not written, so a later run tries it
+ * again. The event is raised even when no file was copied. It must be run through StartCoroutine,
+ * because the reads are awaited by yielding the WWW request.
  */
 using System;
 using System.Collections;
@@ -42,6 +43,12 @@ public class ObbExtractor
 
     private void Save(WWW www, string outputPath)
     {
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            Debug.Log("Failure!! - File could not be read for: " + outputPath + " (" + www.error + ")");
+            return;
+        }
+
         File.WriteAllBytes(outputPath, www.bytes);
         if (File.Exists(outputPath))
             Debug.Log("File successfully saved at: " + outputPath);

@@ -36,7 +36,6 @@ namespace Tests
             try
             {
                 File.WriteAllText(Path.Combine(source, "Magic_Chess.xml"), "<QCARConfig/>");
-                File.WriteAllBytes(Path.Combine(source, "Magic_Chess.dat"), new byte[] { 1, 2, 3 });
                 int completed = 0;
                 Action extract = () =>
                 {
@@ -45,15 +44,19 @@ namespace Tests
                     new GameObject("Loader").AddComponent<Rotate>().StartCoroutine(extractor.ExtractObbDatasets());
                     EngineHost.Run(0.2f);
                 };
+                // A data set that cannot be read is not written, so the next run copies it.
                 extract();
                 string target = Path.Combine(GameInProcess.DataPath, "Vuforia");
-                Assert.Equal(1, completed);
+                Assert.False(File.Exists(Path.Combine(target, "Magic_Chess.dat")));
+                File.WriteAllBytes(Path.Combine(source, "Magic_Chess.dat"), new byte[] { 1, 2, 3 });
+                extract();
+                Assert.Equal(2, completed);
                 Assert.Equal("<QCARConfig/>", File.ReadAllText(Path.Combine(target, "Magic_Chess.xml")));
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(target, "Magic_Chess.dat")));
 
                 File.WriteAllBytes(Path.Combine(source, "Magic_Chess.dat"), new byte[] { 4 });
                 extract();
-                Assert.Equal(2, completed);
+                Assert.Equal(3, completed);
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(target, "Magic_Chess.dat")));
             }
             finally
