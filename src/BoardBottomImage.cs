@@ -5,13 +5,18 @@ public class BoardBottomImage : MonoBehaviour
     private Renderer renderer;
 
     /// <summary>
-    /// Subscribes once and unsubscribes after the first visible event, so the marker texture is
-    /// applied a single time.
+    /// Subscribes once and unsubscribes after the first visible event, or at destroy, so the marker
+    /// texture is applied a single time.
     /// </summary>
     private void Awake()
     {
         renderer = GetComponent<Renderer>();
         ChessboardTrackingHandler.VisibilityChanged += OnVisibilityChanged;
+    }
+
+    private void OnDestroy()
+    {
+        ChessboardTrackingHandler.VisibilityChanged -= OnVisibilityChanged;
     }
 
     private void OnVisibilityChanged(bool isVisible)

@@ -210,6 +210,7 @@ public class ShopItem : MonoBehaviour
                 buyButton.gameObject.SetActive(true);
                 tryButton.gameObject.SetActive(true);
                 timerText.gameObject.SetActive(false);
+                nameText.gameObject.SetActive(true);
                 equipButton.gameObject.SetActive(false);
                 break;
             case ItemState.Owned:
