@@ -141,7 +141,8 @@ public class SkinsController : Singleton<SkinsController>
             return;
 
         // Without board tracking there is no reveal to play, so the change is applied at once,
-        // unless an animated change is still running: then it is deferred like any other.
+        // unless an animated change is still running: then it goes on below, as any request
+        // made during one does.
         if (!ChessboardTrackingHandler.Instance.Initialized && IsSkinChangeEnded)
         {
             SetLocalSkinImmediately(skin);
