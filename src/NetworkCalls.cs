@@ -28,7 +28,7 @@ public class NetworkCalls : GlobalCalls
     private const string RPC_RESETTOGGLES = "RPC_ResetToggles";
     private const string RPC_SETSKIN = "RPC_SetSkin";
     private const string RPC_WATCHADREMOTE = "RPC_WatchAdRemote";
-    private const string METHOD_NAME = "RPC_Reset";
+    private const string RPC_RESET = "RPC_Reset";
     private const string RPC_RECEIVEUPDATE = "RPC_ReceiveUpdate";
     private const string RPC_LOADPIECEASDEAD = "RPC_LoadPieceAsDead";
     private const string RPC_HISTORYEVENT = "RPC_HistoryEvent";
@@ -408,7 +408,7 @@ public class NetworkCalls : GlobalCalls
 
     public override void CallReset()
     {
-        photonView.RPC(METHOD_NAME, PhotonTargets.All);
+        photonView.RPC(RPC_RESET, PhotonTargets.All);
     }
 
     [PunRPC]
