@@ -126,8 +126,8 @@ public class LobbyController : MonoBehaviour
         if (!ChessboardTrackingHandler.Instance.Initialized)
             return;
 
-        string latestWifiRoom = PlayerPrefs.GetString(LAST_SIMPLE_ROOM_CODE);
-        if (!string.IsNullOrEmpty(latestWifiRoom) && LobbyPanel.CurrentState != LobbyPanel.State.InRoom)
+        string lastSimpleRoomCode = PlayerPrefs.GetString(LAST_SIMPLE_ROOM_CODE);
+        if (!string.IsNullOrEmpty(lastSimpleRoomCode) && LobbyPanel.CurrentState != LobbyPanel.State.InRoom)
         {
             JoinRoomWithLatestName(true);
             GlobalCalls.Instance.CallRotateToPanel(PanelType.Lobby);
