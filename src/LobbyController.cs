@@ -194,8 +194,7 @@ public class LobbyController : MonoBehaviour
 
     private void CreateRoomByCode()
     {
-        string simpleCode = PlayerPrefs.GetString(LAST_SIMPLE_ROOM_CODE);
-        roomCode = simpleCode;
+        roomCode = PlayerPrefs.GetString(LAST_SIMPLE_ROOM_CODE);
         
         // The saved room name holds both codes; the partner's is whichever half is not ours.
         string latestPartnerCode = roomCode.Substring(0, PLAYER_CODE_LENGTH);
