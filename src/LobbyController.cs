@@ -427,7 +427,7 @@ public class LobbyController : MonoBehaviour
     {
         // Local-network rooms are used only without a code pair, i.e. empty or longer than eight
         // characters.
-        return (string.IsNullOrEmpty(roomCode) || roomCode.Length > 8) && IsLocalNetwork();
+        return (string.IsNullOrEmpty(roomCode) || roomCode.Length > SIMPLE_CODE_LENGTH) && IsLocalNetwork();
     }
 
     private bool IsLocalNetwork()
