@@ -393,7 +393,7 @@ public class LobbyController : MonoBehaviour
 
     private System.Collections.IEnumerator DisconnectTimeout()
     {
-        yield return new WaitForSeconds(5);
+        yield return new WaitForSeconds(NetworkController.DISCONNECT_TIMEOUT);
         UpdateRoomState();
     }
 
