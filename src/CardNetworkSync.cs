@@ -13,7 +13,7 @@ public class CardNetworkSync : MonoBehaviour
 
     private PlayerCard card;
     private bool lastReceivedVisibilityStatus;
-    private Coroutine delayedAction;
+    private Coroutine delayedHide;
 
     private void Awake()
     {
@@ -129,16 +129,16 @@ public class CardNetworkSync : MonoBehaviour
         }
         else
         {
-            if (delayedAction != null)
-                StopCoroutine(delayedAction);
+            if (delayedHide != null)
+                StopCoroutine(delayedHide);
 
             // StartCoroutine fails on an inactive object, so the delayed hide is skipped then.
             if(gameObject.activeInHierarchy)
-                delayedAction = StartCoroutine(WaitForDelayedAction());
+                delayedHide = StartCoroutine(HideAfterDelay());
         }
     }
 
-    private System.Collections.IEnumerator WaitForDelayedAction()
+    private System.Collections.IEnumerator HideAfterDelay()
     {
         yield return new WaitForSeconds(5);
 
