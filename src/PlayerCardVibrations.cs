@@ -53,7 +53,7 @@ public class PlayerCardVibrations : MonoBehaviour
 
         // The counters are updated before this check so a second overlapping board or settings
         // collider is already counted when deciding.
-        if (HandleSituations(other))
+        if (ShouldSkipVibration(other))
             return;
 
         VibrationManager.Vibrate(VibrationLength, false);
@@ -62,7 +62,7 @@ public class PlayerCardVibrations : MonoBehaviour
         lastCollisionAllowedTime = Time.time + VibrationCooldown;
     }
 
-    private bool HandleSituations(Collider other)
+    private bool ShouldSkipVibration(Collider other)
     {
         if (SettingsPanelRotator.InTransition)
             return true;
