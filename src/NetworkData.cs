@@ -71,7 +71,7 @@ public static class NetworkData
     {
         foreach (NetworkInterface netif in NetworkInterface.GetAllNetworkInterfaces())
         {
-            System.Net.NetworkInformation.PhysicalAddress physicalAddress = netif.GetPhysicalAddress();
+            PhysicalAddress physicalAddress = netif.GetPhysicalAddress();
             // Interfaces with an empty physical address are skipped; the first non-empty one wins,
             // in enumeration order.
             if (physicalAddress.ToString() != string.Empty)
