@@ -337,7 +337,7 @@ public static class PhotonNetwork
         Notify("OnPhotonJoinRoomFailed", new object[] { new object[] { code, message } });
     }
 
-    /// <summary>Takes this client out of its room, destroying what it instantiated there; false when it was in none.</summary>
+    /// <summary>The connection is lost: this client leaves its room, destroying what it instantiated there, and the server; nothing happens offline or when not connected.</summary>
     internal static void Drop()
     {
         if (offline || connectionState == ConnectionState.Disconnected)
