@@ -82,11 +82,11 @@ public class PawnModeComponent : MonoBehaviour
 
         // When the same type appears twice in a row in TYPES_ORDER, the second occurrence picks
         // the "_02" instance so the two promotions never reuse one piece.
-        var firstOfQueen = 0;
+        var instanceIndex = 0;
         if (transformationIndex > 0)
-            firstOfQueen = PawnMode.TYPES_ORDER[transformationIndex] == PawnMode.TYPES_ORDER[transformationIndex - 1] ? 1 : 0;
+            instanceIndex = PawnMode.TYPES_ORDER[transformationIndex] == PawnMode.TYPES_ORDER[transformationIndex - 1] ? 1 : 0;
 
-        var piece = GetPieceByType(PawnMode.TYPES_ORDER[transformationIndex], firstOfQueen);
+        var piece = GetPieceByType(PawnMode.TYPES_ORDER[transformationIndex], instanceIndex);
         // The replacement takes over this piece's local pose exactly, then activation is swapped
         // so only one of the two is live in the mode.
         piece.transform.localPosition = transform.localPosition;
