@@ -117,12 +117,12 @@ namespace Scripts.Extensions
             beatenPiece.Rigidbody.isKinematic = true;
             beatenPiece.Collider.enabled = false;
 
-            var topY = beatenPiece.Strategies.CurrentStrategy.TopPoint.localPosition;
+            var topPosition = beatenPiece.Strategies.CurrentStrategy.TopPoint.localPosition;
 
             beatenPieceStartPos = beatenPiece.transform.localPosition;
             // End position offsets by the scaled top point so the captured piece hangs from its
             // top at the holder.
-            beatenPieceEndPos = -Vector3.Scale(topY, beatenPiece.transform.localScale);
+            beatenPieceEndPos = -Vector3.Scale(topPosition, beatenPiece.transform.localScale);
             beatenPieceStartRot = beatenPiece.transform.localRotation;
             beatenPieceLerpTime = 0;
         }
