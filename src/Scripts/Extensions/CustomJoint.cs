@@ -328,7 +328,7 @@ namespace Scripts.Extensions
 
         private bool MoveIfJointIsLowerPiece()
         {
-            // If joint is lower board - move up board
+            // The joint is more than 0.03 below the piece's top: the piece is set onto the surface
             if (chessTop.position.y - transform.position.y > 0.03f)
             {
                 MovePiece(Time.deltaTime * 0.3f, CurrentPiece.SurfaceY, true);
