@@ -128,7 +128,7 @@ public class CubesHighlighter : MonoBehaviour
                     continue;
                 highlight.relatedCoroutines.Add(LiftCube(cubesInfo[j]));
                 // The sound fires near the end of the lift, at 90% of its duration.
-                StartCoroutine(TmpSound(defaultUpDuration * 0.9f, cubesInfo[j].transform));
+                StartCoroutine(PlayLiftSoundDelayed(defaultUpDuration * 0.9f, cubesInfo[j].transform));
             }
             yield return new WaitForSeconds(defaultUpDuration / 2f);
         }
@@ -136,10 +136,10 @@ public class CubesHighlighter : MonoBehaviour
         var targetCubes = GetCubeInfoFromPoints(points[0], cubes);
         // The origin square rises last and 3.2 times slower.
         highlight.relatedCoroutines.Add(LiftCube(targetCubes[0], durationMultiplier: 3.2f));
-        StartCoroutine(TmpSound(defaultUpDuration * 3.2f * 0.9f, targetCubes[0].transform));
+        StartCoroutine(PlayLiftSoundDelayed(defaultUpDuration * 3.2f * 0.9f, targetCubes[0].transform));
     }
 
-    private IEnumerator TmpSound(float time, Transform tr)
+    private IEnumerator PlayLiftSoundDelayed(float time, Transform tr)
     {
         yield return new WaitForSeconds(time);
         Singleton<SoundManager>.Instance.PlaySound(SoundType.SquareLift, tr, IntensityLevel.Medium);
