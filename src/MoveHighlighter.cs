@@ -47,10 +47,10 @@ public class MoveHighlighter : MonoBehaviour
     {
         if (!isLocal) return;
         // True when highlighting is turned off for the piece's own color.
-        var highlightConditionFalse = ((piece.chessColor == ChessColor.White && !isEnabledWhite) ||
+        var highlightingOff = ((piece.chessColor == ChessColor.White && !isEnabledWhite) ||
                                        (piece.chessColor == ChessColor.Black && !isEnabledBlack));
         // Highlighting needs a real starting square; fallen or off-board pieces are skipped.
-        if (piece.CurrentPoint == null || !piece.CurrentPoint.IsReal || highlightConditionFalse || piece.IsFallen)
+        if (piece.CurrentPoint == null || !piece.CurrentPoint.IsReal || highlightingOff || piece.IsFallen)
         {
             return;
         }
