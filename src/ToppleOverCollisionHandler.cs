@@ -7,7 +7,7 @@ public class ToppleOverCollisionHandler : MonoBehaviour
 {
     ChessPiece piece = null;
 
-    private bool wasFallenTmp = false;
+    private bool lastSampleFallen = false;
     private bool wasFallen = false;
     private float time = 0;
 
@@ -25,8 +25,8 @@ public class ToppleOverCollisionHandler : MonoBehaviour
         time += Time.deltaTime;
         if (time >= 1)
         {
-            wasFallen = wasFallenTmp;
-            wasFallenTmp = piece.IsFallen;
+            wasFallen = lastSampleFallen;
+            lastSampleFallen = piece.IsFallen;
             time = 0;
         }
     }
