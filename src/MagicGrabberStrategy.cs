@@ -252,7 +252,7 @@ public class MagicGrabberStrategy:GrabberStrategy
         }
         else
         {
-            TargetPoint = new BoardPoint((Vector3)targetPosition);
+            TargetPoint = new BoardPoint(targetPosition);
         }
 
         ResetGrabber();
