@@ -139,12 +139,11 @@ public class MagicMover : MonoBehaviour
     }
 
     /// <summary>
-    /// Waits one MOVE_SPEED interval (0.3 s) before swapping back to the static body and raising
-    /// the platform.
+    /// Waits 0.3 s before swapping back to the static body and raising the platform.
     /// </summary>
     private IEnumerator ReturningToIdle()
     {
-        yield return new WaitForSeconds(MOVE_SPEED);
+        yield return new WaitForSeconds(0.3f);
         staticBody.SetActive(true);
         body.SetActive(false);
         yield return ShowStaticPlatform();
@@ -372,10 +371,10 @@ public class MagicMover : MonoBehaviour
         while (!WasTargetReached(distance));
 
         // Very short walks (under 0.4 s) get an extra 0.25 s pause so the walk animation is
-        // visible. ATTACK_DISTANCE is reused here as the delay.
+        // visible.
         if (!toStop && Time.time - startTime < 0.4f)
         {
-            yield return new WaitForSeconds(ATTACK_DISTANCE);
+            yield return new WaitForSeconds(0.25f);
         }
 
         animator.SetBool(ANIMATOR_WALKING_BOOL, false);
@@ -550,9 +549,8 @@ public class MagicMover : MonoBehaviour
 
     private IEnumerator MakeChunksKinematicWithDelay()
     {
-        // PLATFORM_OFFSET is used here as a 0.6 s delay. Chunks stay on the flying layer for that
-        // long, then settle for another 1.4 s before freezing.
-        yield return new WaitForSeconds(PLATFORM_OFFSET);
+        // Chunks stay on the flying layer for 0.6 s, then settle for another 1.4 s before freezing.
+        yield return new WaitForSeconds(0.6f);
 
         foreach (Rigidbody rb in fracturedBodyChunks)
         {
