@@ -43,8 +43,7 @@ public class ShakeChecker : MonoBehaviour
         Vector3 startPosition = transform.position;
         Vector3 prevPosition = startPosition;
 
-        Vector3 startAcceleration = Input.acceleration;
-        Vector3 prevAcceleration = startAcceleration;
+        Vector3 prevAcceleration = Input.acceleration;
 
         while (true)
         {
@@ -86,7 +85,6 @@ public class ShakeChecker : MonoBehaviour
                     totalPathLengthSqr = 0f;
                     totalDeviceAccelerationSqr = 0f;
                     startPosition = currentPosition;
-                    startAcceleration = currentAcceleration;
                 }
             }
             
