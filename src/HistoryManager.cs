@@ -103,9 +103,9 @@ public class HistoryManager : Singleton<HistoryManager>
         if (undoHistory.Count == 0)
             return;
 
-        HistoryState lastUndoState = undoHistory.Pop();
+        HistoryState newestState = undoHistory.Pop();
         // Drops the newest undo state and also removes that same object from redo if it is there.
-        redoHistory.Remove(lastUndoState);
+        redoHistory.Remove(newestState);
     }
 
     public void ClearHistory()
