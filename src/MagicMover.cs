@@ -350,10 +350,10 @@ public class MagicMover : MonoBehaviour
             if (time > 1.3f)
             {
                 time = 0;
-                Vector3 c = curPosition;
+                Vector3 previousPosition = curPosition;
                 curPosition = piece.transform.position;
 
-                if ((curPosition - c).sqrMagnitude < 0.02f)
+                if ((curPosition - previousPosition).sqrMagnitude < 0.02f)
                 {
                     toStop = true;
                     break;
