@@ -117,12 +117,12 @@ namespace Scripts.Extensions
             beatenPiece.Rigidbody.isKinematic = true;
             beatenPiece.Collider.enabled = false;
 
-            var topY = beatenPiece.Strategies.CurrentStrategy.TopPoint.localPosition;
+            var topPosition = beatenPiece.Strategies.CurrentStrategy.TopPoint.localPosition;
 
             beatenPieceStartPos = beatenPiece.transform.localPosition;
             // End position offsets by the scaled top point so the captured piece hangs from its
             // top at the holder.
-            beatenPieceEndPos = -Vector3.Scale(topY, beatenPiece.transform.localScale);
+            beatenPieceEndPos = -Vector3.Scale(topPosition, beatenPiece.transform.localScale);
             beatenPieceStartRot = beatenPiece.transform.localRotation;
             beatenPieceLerpTime = 0;
         }
@@ -328,7 +328,7 @@ namespace Scripts.Extensions
 
         private bool MoveIfJointIsLowerPiece()
         {
-            // If joint is lower board - move up board
+            // The joint is more than 0.03 below the piece's top: the piece is set onto the surface
             if (chessTop.position.y - transform.position.y > 0.03f)
             {
                 MovePiece(Time.deltaTime * 0.3f, CurrentPiece.SurfaceY, true);
