@@ -547,7 +547,7 @@ public class ClockController : Singleton<ClockController>
     {
         ClockSettingsPanel = clockSettingsPanel;
 
-        ClockSettingsPanel.SettignsModeChanged += UpdateSettings;
+        ClockSettingsPanel.SettingsModeChanged += UpdateSettings;
     }
 
     /// <summary>

@@ -27,7 +27,7 @@ public class ClockSettingsPanel : CustomPanel
     /// Static so every button can read the step chosen by the most recent press.
     /// </summary>
     public static int SettingsStep { get; private set; }
-    public event Action<bool> SettignsModeChanged;
+    public event Action<bool> SettingsModeChanged;
 
     private void Awake()
     {
@@ -95,7 +95,7 @@ public class ClockSettingsPanel : CustomPanel
     {
         commonClockSettings.SetActive(!isSeparateMode);
         separateClockSettings.SetActive(isSeparateMode);
-        SettignsModeChanged.SafeInvoke(isSeparateMode);
+        SettingsModeChanged.SafeInvoke(isSeparateMode);
     }
 
     public void ToggleIncrementMode(bool isBefore)
