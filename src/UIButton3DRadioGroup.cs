@@ -15,21 +15,20 @@ public class UIButton3DRadioGroup : MonoBehaviour
     private void Start()
     {
         buttons = GetComponentsInChildren<UIButton3D>().ToList();
-        bool wasActive = false;
+        bool anyPreselected = false;
         foreach (var button in buttons)
         {
-            UIButton3D copyOfButton = button;
             // An inactive button at start counts as preselected; if several are, the last one
             // stays selected.
             if (!button.IsActive())
             {
-                OnButtonClick(copyOfButton);
-                wasActive = true;
+                OnButtonClick(button);
+                anyPreselected = true;
             }
             button.OnClickBeforeDelay += OnButtonClick;
         }
         // With none preselected the first child is selected; an empty group does nothing.
-        if (!wasActive && buttons.Count > 0)
+        if (!anyPreselected && buttons.Count > 0)
         {
             OnButtonClick(buttons[0]);
         }
