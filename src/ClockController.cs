@@ -577,12 +577,10 @@ public class ClockController : Singleton<ClockController>
     /// </summary>
     private double GetTotalUsedTime()
     {
-        double time = (BlackClockSettings.Time - BlackClock.Timer.LeftTime).TotalSeconds;
-        double delayTime = (WhiteClockSettings.Time - WhiteClock.Timer.LeftTime).TotalSeconds;
+        double blackUsedTime = (BlackClockSettings.Time - BlackClock.Timer.LeftTime).TotalSeconds;
+        double whiteUsedTime = (WhiteClockSettings.Time - WhiteClock.Timer.LeftTime).TotalSeconds;
 
-        double total = time + delayTime;
-
-        return total;
+        return blackUsedTime + whiteUsedTime;
     }
 
     /// <summary>
