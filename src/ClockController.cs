@@ -385,7 +385,7 @@ public class ClockController : Singleton<ClockController>
 
         Init();
 
-        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Purchase theme to remove ads and enable clock!", 4.5f, 5f);
+        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Purchase theme to remove ads and enable clock!", CardTooltip.DEFAULT_FONT_SIZE, 5f);
     }
 
     /// <summary>

@@ -36,7 +36,7 @@ public class SettingsPanel : CustomPanel
 
     private void ShowTooltipClockNotAvailable()
     {
-        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Purchase theme to remove ads and enable clock!", 4.5f, 5f);
+        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Purchase theme to remove ads and enable clock!", CardTooltip.DEFAULT_FONT_SIZE, 5f);
     }
 
     private bool IsClockAvailable()
