@@ -396,14 +396,14 @@ public class SettingsPanelRotator : MonoBehaviour {
             AdjustUnderboxImage(CurrentPanel == null);
         }
         float timeFromStart = 0;
-        bool wasAction = false;
+        bool revealOnMiddleRaised = false;
         while(timeFromStart < ANIMATION_DURATION) {
             timeFromStart += Time.deltaTime;
             // RevealOnMiddle fires once, after 35% of the duration (0.35 s for 1 s); RevealOnEnded
             // fires when the duration runs out.
-            if(timeFromStart > ANIMATION_DURATION * 0.35f && !wasAction) {
+            if(timeFromStart > ANIMATION_DURATION * 0.35f && !revealOnMiddleRaised) {
                 RevealOnMiddle.SafeInvoke();
-                wasAction = true;
+                revealOnMiddleRaised = true;
             }
             yield return null;
         }
