@@ -242,8 +242,8 @@ public class ClockController : Singleton<ClockController>
     }
 
     /// <summary>
-    /// Snapshot for save and restore; the remaining times are not included, so a restored clock
-    /// restarts from its full settings.
+    /// Snapshot for save and restore. The remaining times are not in it: the session saver writes
+    /// them to the timers' own files, and Init reads them back.
     /// </summary>
     public ClockData ToClockData()
     {
