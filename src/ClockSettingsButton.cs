@@ -140,7 +140,7 @@ public class ClockSettingsButton: MonoBehaviour
                 }
             } else {
                 // Borrowing from hours: 2:03 minus 5 gives 60 - (5 - 3) = 58, so the result is
-                // 1:58. An exact zero also borrows, so 1:05 minus 5 gives 0:60.
+                // 1:58. An exact zero also borrows: 1:05 minus 5 gives 0 h 60 min, that is 1:00.
                 if (clockSettings.Time.Minutes - increment > 0)
                 {
                     clockSettings.Time = new TimeSpan((int)clockSettings.Time.TotalHours, clockSettings.Time.Minutes - increment, clockSettings.Time.Seconds);
