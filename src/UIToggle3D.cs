@@ -21,7 +21,7 @@ public class UIToggle3D : UIElement3D
     private const string                ANIMATOR_ISON                   = "IsOn";
 
     /// <summary>
-    /// Material slots tinted under the holographic skin; renderers must have that many materials.
+    /// Material indices tinted under the holographic skin; each renderer needs a material there.
     /// </summary>
     private const int                   TOGGLE_HOLO_MATERIAL_ID         = 1;
 
