@@ -54,7 +54,7 @@ public class ButtonChessClock : MonoBehaviour
 
     /// <summary>
     /// Shows the time left; the delay line is shown for every type except Standard, as on the
-    /// clock panel.
+    /// clock panel, but only for a delay above 0.
     /// </summary>
     public void OnClockUpdated(TimeSpan leftTime, int delay)
     {
