@@ -242,8 +242,8 @@ public class ClockController : Singleton<ClockController>
     }
 
     /// <summary>
-    /// Snapshot for save and restore; the remaining times are not included, so a restored clock
-    /// restarts from its full settings.
+    /// Snapshot for save and restore. The remaining times are not in it: the session saver writes
+    /// them to the timers' own files, and Init reads them back.
     /// </summary>
     public ClockData ToClockData()
     {
@@ -385,7 +385,7 @@ public class ClockController : Singleton<ClockController>
 
         Init();
 
-        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Purchase theme to remove ads and enable clock!", 4.5f, 5f);
+        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Purchase theme to remove ads and enable clock!", CardTooltip.DEFAULT_FONT_SIZE, 5f);
     }
 
     /// <summary>
@@ -547,7 +547,7 @@ public class ClockController : Singleton<ClockController>
     {
         ClockSettingsPanel = clockSettingsPanel;
 
-        ClockSettingsPanel.SettignsModeChanged += UpdateSettings;
+        ClockSettingsPanel.SettingsModeChanged += UpdateSettings;
     }
 
     /// <summary>
@@ -577,12 +577,10 @@ public class ClockController : Singleton<ClockController>
     /// </summary>
     private double GetTotalUsedTime()
     {
-        double time = (BlackClockSettings.Time - BlackClock.Timer.LeftTime).TotalSeconds;
-        double delayTime = (WhiteClockSettings.Time - WhiteClock.Timer.LeftTime).TotalSeconds;
+        double blackUsedTime = (BlackClockSettings.Time - BlackClock.Timer.LeftTime).TotalSeconds;
+        double whiteUsedTime = (WhiteClockSettings.Time - WhiteClock.Timer.LeftTime).TotalSeconds;
 
-        double total = time + delayTime;
-
-        return total;
+        return blackUsedTime + whiteUsedTime;
     }
 
     /// <summary>
