@@ -132,17 +132,11 @@ public class SkinnableBoard : SkinnableGameObjects
 		}
 	}
 
-	/// <summary>
-	/// Article: 013
-	/// </summary>
 	public BoardCubes GetCurrentBoard()
 	{
 		return GetBoard(CurrentSkin);
 	}
 
-	/// <summary>
-	/// Article: 013
-	/// </summary>
 	public BoardCubes GetBoard(Skin skin)
 	{
 		// Skin.None falls back to the default board rather than failing.
@@ -167,9 +161,6 @@ public class SkinnableBoard : SkinnableGameObjects
 		}
 	}
 
-	/// <summary>
-	/// Article: 013
-	/// </summary>
 	private GameObject GetBoardGameObjectBySkin(Skin skin)
 	{
 		// Magic shares the default board model.
@@ -191,9 +182,6 @@ public class SkinnableBoard : SkinnableGameObjects
 		return defaultObject;
 	}
 
-	/// <summary>
-	/// Article: 013
-	/// </summary>
 	public override void SetMeshVisibility(bool value)
 	{
 		// If the board is not visible, do not display it
@@ -249,9 +237,6 @@ public class SkinnableBoard : SkinnableGameObjects
 			ChessboardTrackingHandler.Instance is BookTrackingHandler ? bookcoverTablePosition : medievalTablePosition;
 	}
 
-	/// <summary>
-	/// Article: 5665
-	/// </summary>
 	private void TurnOnUnderbox(Skin skin)
 	{
 		this.classicUnderbox.SetActive(skin == Skin.Default || skin == Skin.Magic);
@@ -284,9 +269,6 @@ public class SkinnableBoard : SkinnableGameObjects
         }
 	}
 
-	/// <summary>
-	/// Article: 5665
-	/// </summary>
 	private void MoveUnderboxBeforeReveal()
 	{
 		if (Singleton<SkinsController>.Instance.IsSkinChangeEnded)
@@ -297,9 +279,6 @@ public class SkinnableBoard : SkinnableGameObjects
 		this.StartCoroutine(MoveUnderbox(true));
 	}
 
-	/// <summary>
-	/// Article: 5665
-	/// </summary>
 	private void MoveUnderboxOnSkinChanged(bool immediately)
 	{
 		// Unsubscribes first so the handler fires once per armed skin change.
