@@ -54,10 +54,10 @@ public class SkinnableBoard : SkinnableGameObjects
 
 	private static SkinnableBoard instance = null;
 
-	// Cached array of boards per skin
+	// Each skin's board, looked up once
 	private readonly Dictionary<Skin, BoardCubes> boards = new Dictionary<Skin, BoardCubes>();
 
-	// Cached array of all renderers of this Game Object
+	// Renderers of this object and its children, except those tagged IgnoreBoardMesh
 	private readonly List<Renderer> skinRenderers = new List<Renderer>();
 
     /// <summary>
