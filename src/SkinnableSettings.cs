@@ -48,16 +48,16 @@ public class SkinnableSettings : MonoBehaviour, ISkinnable {
         elementNumbers = new Dictionary<SkinnableElementType, int>();
         // Objects outside this hierarchy are appended so SetPermanentSkin and SetMeshVisibility
         // treat them like children.
-        List<SkinnableElement> inAppbutSkinnable = elements.ToList();
+        List<SkinnableElement> allElements = elements.ToList();
         foreach(var element in notInPanelButSkinnable) {
-            inAppbutSkinnable.Add(element);
+            allElements.Add(element);
         }
-        elements = inAppbutSkinnable.ToArray();
-        List<SkinnableText> inAppbutSkinnableText = texts.ToList();
+        elements = allElements.ToArray();
+        List<SkinnableText> allTexts = texts.ToList();
         foreach(var skinText in notInPanelButSkinnableText) {
-            inAppbutSkinnableText.Add(skinText);
+            allTexts.Add(skinText);
         }
-        texts = inAppbutSkinnableText.ToArray();
+        texts = allTexts.ToArray();
 
         for(int i = 0; i < elementSkins.Length; i++) {
             // Stores array indices by type; a repeated type throws here.
