@@ -121,7 +121,7 @@ public class ShopPanel : CustomPanel
         foreach (var item in ShopItems.Values)
             item.RestoreStateBeforeNetwork();
 
-        // If this not first launch
+        // SkinsController may already be gone when the scene closes
         if (Singleton<SkinsController>.Instance)
         {
             var lastAvialableSkin = Singleton<SkinsController>.Instance.GetLastAvailableSkin();
