@@ -96,9 +96,7 @@ public class CardTooltip : MonoBehaviour
 
     private void OnNetworkRequiredAction()
     {
-        // The third argument is the delay, so this message hides after DEFAULT_FONT_SIZE seconds,
-        // i.e. 4.5 s.
-        ShowCustomTooltip(NETWORK_REQUIRED_TEXT, DEFAULT_FONT_SIZE, DEFAULT_FONT_SIZE);
+        ShowCustomTooltip(NETWORK_REQUIRED_TEXT, DEFAULT_FONT_SIZE, 4.5f);
     }
     #endregion
 
