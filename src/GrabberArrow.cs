@@ -64,7 +64,7 @@ public class GrabberArrow : MonoBehaviour
             // Buttons with an empty tooltip message show nothing.
             if (message != string.Empty)
             {
-                PlayerCard.Local.Components.Tooltip.ShowCustomTooltip(message, 4.5f, 3f);
+                PlayerCard.Local.Components.Tooltip.ShowCustomTooltip(message, CardTooltip.DEFAULT_FONT_SIZE, 3f);
             }
         }
     }

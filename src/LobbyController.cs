@@ -144,10 +144,10 @@ public class LobbyController : MonoBehaviour
         if (State != LobbyState.WaitingForPartner)
             State = LobbyState.InLobby;
         else
-            PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Waiting for other player", 4.5f, float.MaxValue);
+            PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Waiting for other player", CardTooltip.DEFAULT_FONT_SIZE, float.MaxValue);
 
         if (LobbyPanel.CurrentState == LobbyPanel.State.Connecting)
-            PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Your player number is " + PlayerCode + "\nEnter other player number: " + PartnerCode, 4.5f, float.MaxValue);
+            PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Your player number is " + PlayerCode + "\nEnter other player number: " + PartnerCode, CardTooltip.DEFAULT_FONT_SIZE, float.MaxValue);
     }
         
     private void OnDigitPressed(string digit)
@@ -158,7 +158,7 @@ public class LobbyController : MonoBehaviour
         PartnerCode += digit;
         LobbyPanel.UpdatePartnerCode(PartnerCode);
 
-        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Your player number is " + PlayerCode + "\nEnter other player number: " + PartnerCode, 4.5f, float.MaxValue);
+        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Your player number is " + PlayerCode + "\nEnter other player number: " + PartnerCode, CardTooltip.DEFAULT_FONT_SIZE, float.MaxValue);
 
         // Pairing starts exactly when the fourth digit arrives; more digits are not checked here.
         if (PartnerCode.Length != PLAYER_CODE_LENGTH)
@@ -179,7 +179,7 @@ public class LobbyController : MonoBehaviour
 
             if (string.IsNullOrEmpty(latestRoomCode))
             {
-                PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("You have not visited any room yet!", 4.5f, 5);
+                PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("You have not visited any room yet!", CardTooltip.DEFAULT_FONT_SIZE, 5);
                 return;
             }
 
@@ -231,7 +231,7 @@ public class LobbyController : MonoBehaviour
 
         State = LobbyState.WaitingForPartner;
         LobbyPanel.SwitchToState(LobbyPanel.State.InRoom);
-        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Waiting for a partner", 4.5f, float.MaxValue);
+        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Waiting for a partner", CardTooltip.DEFAULT_FONT_SIZE, float.MaxValue);
         yield return CreateRoom(roomCode);
         yield return WaitForPartner();
     }
@@ -277,7 +277,7 @@ public class LobbyController : MonoBehaviour
     {
         State = LobbyState.InLobby;
         PlayerPrefs.SetString(PARTNER_CODE_PREF, PartnerCode);
-        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Other player connected. Enjoy the game!", 4.5f, 5);
+        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Other player connected. Enjoy the game!", CardTooltip.DEFAULT_FONT_SIZE, 5);
         LobbyPanel.SetTextToPartnerTextField("JOINED PLAYER #" + PartnerCode);
 
         // State was just set to InLobby, so this branch always sets NotInLobby.
@@ -292,7 +292,7 @@ public class LobbyController : MonoBehaviour
 
         OnClearPinButtonClick();
         LobbyPanel.SwitchToState(LobbyPanel.State.Connecting);
-        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Other player did not enter the room", 4.5f, 10);
+        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Other player did not enter the room", CardTooltip.DEFAULT_FONT_SIZE, 10);
     }
 
     public void OnLastRoomButtonClick()
@@ -319,7 +319,7 @@ public class LobbyController : MonoBehaviour
             
                 PhotonNetwork.LeaveRoom();
 
-                PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Your player number is " + PlayerCode + "\nEnter other player number: " + PartnerCode, 4.5f, float.MaxValue);
+                PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Your player number is " + PlayerCode + "\nEnter other player number: " + PartnerCode, CardTooltip.DEFAULT_FONT_SIZE, float.MaxValue);
                 LobbyPanel.SwitchToState(LobbyPanel.State.Connecting);
             }
         }
@@ -338,7 +338,7 @@ public class LobbyController : MonoBehaviour
 
         LobbyPanel.Digits.SetActiveButtons(true);
 
-        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Your player number is " + PlayerCode + "\nEnter other player number: ", 4.5f, float.MaxValue);
+        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Your player number is " + PlayerCode + "\nEnter other player number: ", CardTooltip.DEFAULT_FONT_SIZE, float.MaxValue);
     }
 
     public void OnBackButtonClick()
@@ -408,7 +408,7 @@ public class LobbyController : MonoBehaviour
         State = LobbyState.WaitingForPartner;
         LobbyPanel.SwitchToState(LobbyPanel.State.InRoom);
         LobbyPanel.SetTextToPartnerTextField("ALONE IN ROOM");
-        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Waiting for a partner", 4.5f, float.MaxValue);
+        PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Waiting for a partner", CardTooltip.DEFAULT_FONT_SIZE, float.MaxValue);
         isPartnerDisconnected = true;
     }
 

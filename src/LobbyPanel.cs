@@ -109,7 +109,7 @@ public class LobbyPanel : CustomPanel
                 {
                     PlayerCard.Local.Components.Tooltip.ShowCustomTooltip("Your player number is " +
                     LobbyController.PlayerCode + "\nEnter other player number: " + LobbyController.PartnerCode,
-                    4.5f, float.MaxValue);
+                    CardTooltip.DEFAULT_FONT_SIZE, float.MaxValue);
                 }
 
                 break;
