@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// Article: 4608
-/// </summary>
 public class CameraCollider : MonoBehaviour
 {
 	public SpeedTracker speedTracker { get; private set; }
@@ -33,9 +30,6 @@ public class CameraCollider : MonoBehaviour
 		speedTracker.TrackSpeed(Time.deltaTime);
 	}
 
-	/// <summary>
-	/// Article: 5365
-	/// </summary>
 	private void OnCollisionEnter(Collision collision)
 	{
 		if (collision.collider.CompareTag("ChessPiece"))
@@ -51,9 +45,6 @@ public class CameraCollider : MonoBehaviour
 		}
 	}
 
-	/// <summary>
-	/// Article: 5365
-	/// </summary>
 	private void OnTriggerEnter(Collider other)
 	{
 		// The table is a trigger, so only vibration happens here, with no sound.

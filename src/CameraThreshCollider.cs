@@ -2,7 +2,6 @@ using UnityEngine;
 
 /// <summary>
 /// The collider of the thresh in front of the camera.
-/// Article: 5133
 /// </summary>
 public class CameraThreshCollider : MonoBehaviour
 {
